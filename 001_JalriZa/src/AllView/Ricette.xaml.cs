@@ -1,0 +1,513 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using PerpetualEngine.Storage;
+using Refractored.XamForms.PullToRefresh;
+using JalriZa.Helpers;
+using JalriZa.Model.api;
+using JalriZa.PCL;
+using JalriZa.VM;
+using Xamarin.Forms;
+
+namespace JalriZa.AllView
+{
+	public partial class Ricette : ContentView, JalriZa.Helpers.IConfigurationSerializer
+	{
+		public Ricette()
+		{
+			try
+			{
+				InitializeComponent();
+
+				viewModel = new RicetteViewModel();
+
+				// The constructor sets the spinner only when refreshing is already true; the
+				// layout itself starts with it off.
+				if (refreshing)
+					pullToRefresh.IsRefreshing = true;
+
+				viewModel.RefreshCommand = new Command(async () =>
+				{
+					await Refresh();
+				});
+
+				BindingContext = viewModel;
+
+			}
+			catch (Exception ex2)
+			{
+				Messaggistica.SendCrashReport(ex2);
+			}
+		}
+
+		static T Risorsa<T>(string chiave)
+		{
+			return (T)Application.Current.Resources[chiave];
+		}
+
+		private void InitializeComponent()
+		{
+			SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
+
+			var contenitore = new StackLayout
+			{
+				BackgroundColor = Risorsa<Color>("white"),
+				VerticalOptions = LayoutOptions.Fill
+			};
+
+			pullToRefresh = new PullToRefreshLayout();
+			pullToRefresh.SetBinding(PullToRefreshLayout.RefreshCommandProperty, "RefreshCommand");
+			pullToRefresh.IsRefreshing = false;
+			pullToRefresh.RefreshColor = Risorsa<Color>("primary");
+
+			var scroll = new ScrollView
+			{
+				VerticalOptions = LayoutOptions.FillAndExpand,
+				HorizontalOptions = LayoutOptions.Fill,
+				Orientation = ScrollOrientation.Vertical
+			};
+
+			var contenuto = new StackLayout
+			{
+				BackgroundColor = Risorsa<Color>("white"),
+				Padding = new Thickness(10, 0, 10, 0),
+				Spacing = 0
+			};
+
+			lblPrincipaleViewsTutalato = new CustomLabel
+			{
+				Text = "",
+				VerticalOptions = LayoutOptions.Start,
+				HorizontalOptions = LayoutOptions.Fill,
+				HorizontalTextAlignment = TextAlignment.Center,
+				TextColor = Risorsa<Color>("grey"),
+				FontFamily = Risorsa<string>("BaseFont"),
+				FontSize = Risorsa<double>("fontMS")
+			};
+			contenuto.Children.Add(lblPrincipaleViewsTutalato);
+
+			var contenitoreSelfie = new ContentView
+			{
+				HorizontalOptions = LayoutOptions.CenterAndExpand
+			};
+			AutomationProperties.SetName(contenitoreSelfie, "immagine utente");
+			AutomationProperties.SetIsInAccessibleTree(contenitoreSelfie, true);
+
+			Selfie = new CustomLabel
+			{
+				Text = "F",
+				TextColor = Risorsa<Color>("black"),
+				VerticalTextAlignment = TextAlignment.Center,
+				HorizontalTextAlignment = TextAlignment.Center,
+				FontFamily = Risorsa<string>("Icon"),
+				FontSize = Risorsa<double>("fontIconXXL"),
+				HorizontalOptions = LayoutOptions.CenterAndExpand
+			};
+			Selfie.SetValue(CustomLabel.PaddingProperty, new Thickness(5));
+			contenitoreSelfie.Content = Selfie;
+			contenuto.Children.Add(contenitoreSelfie);
+
+			lblCredenziali = new CustomLabel
+			{
+				Text = "Nome\nCognome",
+				VerticalOptions = LayoutOptions.Start,
+				HorizontalOptions = LayoutOptions.Fill,
+				HorizontalTextAlignment = TextAlignment.Center,
+				TextColor = Risorsa<Color>("black"),
+				FontFamily = Risorsa<string>("BaseFont"),
+				FontSize = Risorsa<double>("fontL"),
+				FontAttributes = FontAttributes.Bold
+			};
+			contenuto.Children.Add(lblCredenziali);
+
+			var corniceFarmaci = new ContentView
+			{
+				Margin = new Thickness(0, 20, 0, 0),
+				BackgroundColor = Risorsa<Color>("primary"),
+				Padding = new Thickness(3)
+			};
+			var sfondoFarmaci = new ContentView
+			{
+				BackgroundColor = Risorsa<Color>("white")
+			};
+			var pannelloFarmaci = new StackLayout
+			{
+				Spacing = 0,
+				Padding = new Thickness(0, 0, 0, 5)
+			};
+
+			var intestazioneFarmaci = new StackLayout
+			{
+				Orientation = StackOrientation.Horizontal,
+				Padding = new Thickness(5)
+			};
+			AutomationProperties.SetName(intestazioneFarmaci, "farmaci");
+			AutomationProperties.SetIsInAccessibleTree(intestazioneFarmaci, true);
+			intestazioneFarmaci.Children.Add(new CustomLabel
+			{
+				Text = "m",
+				TextColor = Risorsa<Color>("black"),
+				VerticalTextAlignment = TextAlignment.Center,
+				HorizontalTextAlignment = TextAlignment.Center,
+				VerticalOptions = LayoutOptions.Start,
+				HorizontalOptions = LayoutOptions.Center,
+				FontFamily = Risorsa<string>("Icon"),
+				FontSize = Risorsa<double>("fontIconM")
+			});
+			intestazioneFarmaci.Children.Add(new CustomLabel
+			{
+				Text = "Farmaci",
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				HorizontalTextAlignment = TextAlignment.Start,
+				FontFamily = Risorsa<string>("BaseFont"),
+				FontSize = Risorsa<double>("fontL"),
+				TextColor = Risorsa<Color>("black"),
+				FontAttributes = FontAttributes.Bold
+			});
+			pannelloFarmaci.Children.Add(intestazioneFarmaci);
+			pannelloFarmaci.Children.Add(new CustomSeparator
+			{
+				HeightRequest = 10
+			});
+
+			numRicetteDisp = new CustomLabel
+			{
+				Text = "",
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.CenterAndExpand,
+				HorizontalTextAlignment = TextAlignment.Center,
+				FontFamily = Risorsa<string>("BaseFont"),
+				FontSize = Risorsa<double>("fontL"),
+				TextColor = Risorsa<Color>("black"),
+				FontAttributes = FontAttributes.Bold
+			};
+			pannelloFarmaci.Children.Add(numRicetteDisp);
+
+			sfondoFarmaci.Content = pannelloFarmaci;
+			corniceFarmaci.Content = sfondoFarmaci;
+			contenuto.Children.Add(corniceFarmaci);
+
+			var grigliaPulsanti = new Grid
+			{
+				HorizontalOptions = LayoutOptions.FillAndExpand
+			};
+			grigliaPulsanti.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			grigliaPulsanti.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+			grigliaPulsanti.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+			btnVediRicette = new CustomButton
+			{
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				Text = "Vedi ricette",
+				BorderRadius = 0
+			};
+			Grid.SetColumn(btnVediRicette, 0);
+			Grid.SetRow(btnVediRicette, 1);
+			btnVediRicette.SetValue(CustomButton.LineBreakModeProperty, "TailTruncation");
+			btnVediRicette.Clicked += OpenVediRicetteView;
+			btnVediRicette.FontFamily = Risorsa<string>("BaseFont");
+			btnVediRicette.FontSize = Risorsa<double>("fontL");
+			btnVediRicette.TextColor = Risorsa<Color>("white");
+			btnVediRicette.BackgroundColor = Risorsa<Color>("primary");
+			grigliaPulsanti.Children.Add(btnVediRicette);
+
+			btnRichiediRinnovo = new CustomButton();
+			Grid.SetColumn(btnRichiediRinnovo, 1);
+			Grid.SetRow(btnRichiediRinnovo, 1);
+			btnRichiediRinnovo.Clicked += OpenRichiediFarmacoView;
+			btnRichiediRinnovo.HorizontalOptions = LayoutOptions.FillAndExpand;
+			btnRichiediRinnovo.Text = "Richiedi ricetta";
+			btnRichiediRinnovo.BorderRadius = 0;
+			btnRichiediRinnovo.SetValue(CustomButton.LineBreakModeProperty, "TailTruncation");
+			btnRichiediRinnovo.FontFamily = Risorsa<string>("BaseFont");
+			btnRichiediRinnovo.FontSize = Risorsa<double>("fontL");
+			btnRichiediRinnovo.TextColor = Risorsa<Color>("white");
+			btnRichiediRinnovo.BackgroundColor = Risorsa<Color>("primary");
+			grigliaPulsanti.Children.Add(btnRichiediRinnovo);
+
+			contenuto.Children.Add(grigliaPulsanti);
+
+			visiteDisponibiliFrame = new ContentView
+			{
+				Margin = new Thickness(0, 20, 0, 0),
+				BackgroundColor = Risorsa<Color>("primary"),
+				Padding = new Thickness(3)
+			};
+			var sfondoVisite = new ContentView
+			{
+				BackgroundColor = Risorsa<Color>("white")
+			};
+			var pannelloVisite = new StackLayout
+			{
+				Spacing = 0,
+				Padding = new Thickness(0, 0, 0, 5)
+			};
+
+			var intestazioneVisite = new StackLayout
+			{
+				Orientation = StackOrientation.Horizontal,
+				Padding = new Thickness(5)
+			};
+			AutomationProperties.SetName(intestazioneVisite, "Visite ed esami");
+			AutomationProperties.SetIsInAccessibleTree(intestazioneVisite, true);
+			intestazioneVisite.Children.Add(new CustomLabel
+			{
+				Text = "Q",
+				TextColor = Risorsa<Color>("black"),
+				VerticalTextAlignment = TextAlignment.Center,
+				HorizontalTextAlignment = TextAlignment.Center,
+				VerticalOptions = LayoutOptions.Start,
+				HorizontalOptions = LayoutOptions.Center,
+				FontFamily = Risorsa<string>("Icon"),
+				FontSize = Risorsa<double>("fontIconM")
+			});
+			intestazioneVisite.Children.Add(new CustomLabel
+			{
+				Text = "Visite ed esami",
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				HorizontalTextAlignment = TextAlignment.Start,
+				FontFamily = Risorsa<string>("BaseFont"),
+				FontSize = Risorsa<double>("fontL"),
+				TextColor = Risorsa<Color>("black"),
+				FontAttributes = FontAttributes.Bold
+			});
+			pannelloVisite.Children.Add(intestazioneVisite);
+
+			var separatoreVisite = new CustomSeparator
+			{
+				HeightRequest = 10
+			};
+			separatoreVisite.StrokeColor = Risorsa<Color>("primary");
+			pannelloVisite.Children.Add(separatoreVisite);
+
+			numVisiteDisp = new CustomLabel
+			{
+				Text = "Ricette disponibili",
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.CenterAndExpand,
+				HorizontalTextAlignment = TextAlignment.Center,
+				FontFamily = Risorsa<string>("BaseFont"),
+				FontSize = Risorsa<double>("fontL"),
+				TextColor = Risorsa<Color>("black"),
+				FontAttributes = FontAttributes.Bold
+			};
+			pannelloVisite.Children.Add(numVisiteDisp);
+
+			sfondoVisite.Content = pannelloVisite;
+			visiteDisponibiliFrame.Content = sfondoVisite;
+			contenuto.Children.Add(visiteDisponibiliFrame);
+
+			visiteDisponibiliBtn = new CustomButton
+			{
+				Margin = new Thickness(0, 6, 0, 5),
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				Text = "Vedi ricette",
+				BorderRadius = 0
+			};
+			visiteDisponibiliBtn.SetValue(CustomButton.LineBreakModeProperty, "TailTruncation");
+			visiteDisponibiliBtn.Clicked += OpenVediVisiteView;
+			visiteDisponibiliBtn.FontFamily = Risorsa<string>("BaseFont");
+			visiteDisponibiliBtn.FontSize = Risorsa<double>("fontL");
+			visiteDisponibiliBtn.TextColor = Risorsa<Color>("white");
+			visiteDisponibiliBtn.BackgroundColor = Risorsa<Color>("primary");
+			contenuto.Children.Add(visiteDisponibiliBtn);
+
+			scroll.Content = contenuto;
+			pullToRefresh.Content = scroll;
+			contenitore.Children.Add(pullToRefresh);
+			Content = contenitore;
+		}
+
+		void SetTestateIntestazione(float ScreenHeight, float ScreenWidth, float ScreenScale, float ResolutionScaleFactor)
+		{
+			// The thresholds 548 and 600 choose the header size: both sides at or below 548 gives
+			// Small, one side above 548 but some side below 600 gives Medium, and both sides at
+			// 600 or more gives Large.
+			if (ScreenHeight > 548 || ScreenWidth > 548)
+			{
+				if (ScreenHeight < 600 || ScreenWidth < 600)
+				{
+					lblPrincipaleViewsTutalato.FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
+				}
+				else
+				{
+					lblPrincipaleViewsTutalato.FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label));
+				}
+			}
+			else
+			{
+				//phone  
+				lblPrincipaleViewsTutalato.FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label));
+			}
+		}
+
+		async Task Login(string Username, string Password)
+		{
+			// The login runs only when StubServices is set; otherwise the method does nothing.
+			if (ServiceXamarin.StubServices)
+			{
+				if (!string.IsNullOrEmpty(Username) && !string.IsNullOrEmpty(Password))
+				{
+					await ServiceXamarin.GetURLFromJaltaRiaAccess(Username, Password);
+				}
+				else
+				{
+					Messaggistica.ShowMessage("Modello", "Errore nel login, username o password vuoti", false, "ok");
+				}
+			}
+		}
+		async Task<bool> GetUserInfo()
+		{
+			if (ServiceXamarin.StubServices)
+			{
+				AnagrafeSanitaria anagrafe = await ServiceXamarin.GetAnagraficaSanitaria();
+
+				if (anagrafe != null)
+				{
+					if (String.IsNullOrEmpty(anagrafe.Email) || string.IsNullOrEmpty(anagrafe.PEC))
+					{
+						await Messaggistica.ShowMessage("Modello", "AVVISO - Email o PEC non presenti. Aggiungi i tuoi dati di contatto nella tua anagrafe sanitaria su portale-sanitario.example", "OK");
+					}
+					else
+					{
+						await Messaggistica.ShowMessage("Modello", "Finalmente hai un'utenza completa!\nIn omaggio sconto al ristorante", false, "ok");
+					}
+
+
+					// The user photo refresh is raised only when a profile was returned, whichever
+					// message was shown.
+					ViewModelEventHub.RaiseRefreshSelfieUser(this, new EventArgs());
+
+					return true;
+				}
+			}
+			return false;
+		}
+		async void OpenVediRicetteView(object sender, EventArgs e)
+		{
+			await Refresh();
+			// Data are refreshed before navigating, so the pushed view opens after the refresh
+			// completes, including any re-login.
+			await HomeContainerPage.newAllView.PushAsync(new Allview.VediRicette());
+		}
+
+		async void OpenRichiediFarmacoView(object sender, EventArgs e)
+		{
+			await Refresh();
+			var NewView = new Allview.Prescrizioni();
+			// The region parameters are checked before the view is pushed, so it is shown only
+			// after that await finishes.
+			await NewView.ControllaParametriSuRegione();
+			await HomeContainerPage.newAllView.PushAsync(NewView);
+
+		}
+
+		async void OpenVediVisiteView(object sender, EventArgs e)
+		{
+			await Refresh();
+			await HomeContainerPage.newAllView.PushAsync(new Allview.VediEsamiVisitePrescrizioni());
+
+		}
+
+
+		/// <summary>
+		/// Re-logs in with stored credentials only when no token is held, then starts profile and
+		/// prescription loads together. The token is read again after the login, so a login that
+		/// yields no token skips the prescription load.
+		/// </summary>
+		async Task Refresh()
+		{
+			Task<bool> UserInfoTask = null;
+			Task<bool> RicetteTask = null;
+			// Slot 0 holds the profile task and slot 1 the prescription task; either slot can stay
+			// null, so they are filtered out before awaiting.
+			Task<bool>[] TaskArray = new Task<bool>[2];
+
+			if (string.IsNullOrEmpty(await ServiceXamarin.GetToken()))
+			{
+				if (SimpleStoragePlatform.Current.DoesFileExist("Username") && SimpleStoragePlatform.Current.DoesFileExist("Password"))
+				{
+					LoginTask = Login(SimpleStoragePlatform.Current.ReadDecryptText("Username", "Username"),
+							SimpleStoragePlatform.Current.ReadDecryptText("Password", "Password"));
+					await LoginTask;
+				}
+			}
+
+
+			if (loadUserInfo)
+			{
+				UserInfoTask = GetUserInfo();
+				TaskArray[0] = UserInfoTask;
+			}
+
+			if (!string.IsNullOrEmpty(await ServiceXamarin.GetToken()))
+			{
+				if (loadListaRicetteView)
+				{
+					RicetteTask = viewModel.GetRicette();
+					TaskArray[1] = RicetteTask;
+				}
+			}
+
+			// Skips the wait when neither load was started, since there is nothing to await.
+			if(UserInfoTask != null || RicetteTask != null)
+			{
+				await Task.WhenAll(TaskArray.Where(task => task != null));
+			}
+
+			await AggiornaUI();
+		}
+
+		void vuoteRicetteRefresh()
+		{
+			viewModel.ricette = null;
+		}
+
+		async void OnPullToRefreshCommand()
+		{
+			vuoteRicetteRefresh();
+
+			await Refresh();
+		}
+
+		private async Task AggiornaUI()
+		{
+			if (DataObject == null)
+			{
+				if (string.IsNullOrEmpty(await ServiceXamarin.GetToken()))
+				{
+				}
+				else
+				{
+					if (!string.IsNullOrEmpty(await ServiceXamarin.GetToken()))
+					{
+						if (!Preferiti)
+						{
+						}
+						else
+						{
+						}
+					}
+				}
+			}
+		}
+
+		public event EventHandler OnNavigateBack;
+		bool Preferiti = false;
+		BarItemsType headerBarChoice;
+		MenuItemsType menuChoice;
+
+
+		enum BarItemsType
+		{
+			None,
+			Login,
+			DetailsRicetta,
+			ListaRicette,
+			ListaRicettePDC,
+			Menu
+		}
+	}
+}

@@ -1,0 +1,29 @@
+using JalriZa.BusinessObjects;
+using System;
+using System.ComponentModel;
+
+namespace JalriZa.ViewModels
+{
+    public class PrenotazioneViewModel : INotifyPropertyChanged
+    {
+        private readonly DateTime _dataDisponibilita;
+        private readonly DateTime _dataFineCancellazione;
+
+        public PrenotazioneViewModel() { }
+
+        public PrenotazioneViewModel(Prenotazione disponibilita)
+        {
+            _dataDisponibilita = disponibilita.DataDisponibilita;
+            _dataFineCancellazione = disponibilita.DataFineAnnullamentoPrenotazione;
+            Luogo = disponibilita.Luogo;
+            Prenotazione = disponibilita;
+        }
+
+        public string Luogo { get; private set; }
+        public DateTime DataFineCancellazionePrenotazione => _dataFineCancellazione;
+
+        public Prenotazione Prenotazione;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+    }
+}
