@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using JalriZa.Backend.AppVersion;
 using JalriZa.Backend.AppVersion.AppVersionExceptions;
 using JalriZa.BusinessObjects;
-using JalriZa.DataAccess;
 using JalriZa.PCL;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

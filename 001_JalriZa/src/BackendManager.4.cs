@@ -9,27 +9,14 @@ using Newtonsoft.Json.Linq;
 using System.IO;
 using JalriZa.BusinessObjects;
 using System.Net.Http.Headers;
-using JalriZa.PopUp;
 using JalriZa.State;
 using Android.Widget;
-using JalriZa.Views.Marketing;
-using SQLite;
 using PerpetualEngine.Storage;
-using SQLite.Net;
-using SQLite.Net.Async;
 using System.Threading.Tasks;
-using SQLite.Net.Platform.XamarinAndroid;
-using SQLite.Net.Attributes;
-using JalriZa.Views;
 using Android.Content;
-using JalriZa.Services.Common;
-using PerpetualEngine.SimpleStorage.Droid;
-using JalriZa.Core;
 using Android.Support.V4.Content;
 using Android.Graphics;
-using ZXing;
 using System.Security.Cryptography;
-using Org.Json;
 
 namespace JalriZa
 {

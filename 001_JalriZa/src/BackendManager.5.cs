@@ -10,11 +10,9 @@ using Newtonsoft.Json.Linq;
 
 using JalriZa.BusinessObjects;
 using JalriZa.ViewModels;
-using JalriZa.Messages;
 
 using Xamarin.Forms;
 
-using ServiceStack.Text;
 
 namespace JalriZa
 {

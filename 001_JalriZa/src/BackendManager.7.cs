@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using JalriZa.AllView;
 using JalriZa.BusinessObjects;
-using JalriZa.Interface;
 using JalriZa.Masterdetail;
 using JalriZa.State;
 using JalriZa.Utility;

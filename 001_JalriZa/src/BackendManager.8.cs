@@ -11,10 +11,7 @@ using Newtonsoft.Json;
 using JalriZa.State;
 using JalriZa.AllView;
 using JalriZa.BusinessObjects;
-using JalriZa.DLGL.Helpers;
-using TinyInsightsLib;
 using System.Xml;
-using JalriZa.DLGL;
 
 namespace JalriZa
 {

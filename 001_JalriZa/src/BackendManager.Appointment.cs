@@ -1,9 +1,7 @@
 using System;
 using Newtonsoft.Json.Linq;
 using JalriZa.BusinessObjects;
-using JalriZa.Helpers;
 using JalriZa.Services;
-using JalriZa.Services.Esenzioni;
 using JalriZa.State;
 using System.Collections.Generic;
 using System.Linq;

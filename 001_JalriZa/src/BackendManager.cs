@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.IO;
 using System.Xml;
 using Plugin.Messaging;
-using XLabs.Forms.Controls;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json.Linq;

@@ -5,25 +5,19 @@ using JaltaRia.AuthenticationSdk;
 using PerpetualEngine.Storage;
 using System.Net.Http;
 
-using JalriZa.Cells;
-using JalriZa.Network;
 using XLabs.Platform.Services;
-using XLabs.Ioc;
 using Xamarin.Forms.Xaml.Internals;
 using PerpetualEngine.Storage;
-using PerpetualEngine.Storage.Exceptions;
 using JalriZa.AllView;
 using JalriZa.AllView.Visite;
 using JalriZa.Masterdetail;
 using JalriZa.Models;
-using JalriZa.Network.Manager;
 using JalriZa.State;
 using JalriZa.PCL.Dependency;
 using Android.Telephony;
 using Android.Content;
 using Android.OS;
 using Plugin.CurrentActivity;
-using JalriZa.AllView.Visite.ProfiliFamiliari;
 
 namespace JalriZa
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Java.Util;
 using Newtonsoft.Json;
 using PerpetualEngine.Storage;
 using JalriZa.BusinessObjects;

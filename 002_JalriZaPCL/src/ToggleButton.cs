@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Threading.Tasks;
-using XLabs.Forms.Controls;
 
 namespace JalriZa.PCL
 {
@@ -163,9 +162,9 @@ propertyChanged: (bindable, oldValue, newValue) => ((ToggleButton)bindable).Font
 
             if (Animate)
             {
-                await ScaleTo(0.8, 50, Easing.Linear);
+                await this.ScaleTo(0.8, 50, Easing.Linear);
                 await Task.Delay(100);
-                await ScaleTo(1, 50, Easing.Linear);
+                await this.ScaleTo(1, 50, Easing.Linear);
             }
 
             if (this.Command != null)
@@ -213,9 +212,9 @@ propertyChanged: (bindable, oldValue, newValue) => ((ToggleButton)bindable).Font
 
                           if (Animate)
                           {
-                              await ScaleTo(0.8, 50, Easing.Linear);
+                              await this.ScaleTo(0.8, 50, Easing.Linear);
                               await Task.Delay(100);
-                              await ScaleTo(1, 50, Easing.Linear);
+                              await this.ScaleTo(1, 50, Easing.Linear);
                           }
 
                           if (this.Command != null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using JalriZa.JaltaRia.JaltaRiaModels;
 using JalriZa.State;
 using System.Net.Http;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Collections.Generic;
 using JalriZa.ViewModels;
 using JalriZa.Masterdetail;
-using SimpleStorage;
 using System.Net;
 using System.Threading.Tasks;
 using JalriZa.State;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using JalriZa.ViewModels;
-using JaltaRia.Models;
 using static JalriZa.GlobalDefinitions.GlobalDefinitions;
 using JalriZa.Masterdetail;
 

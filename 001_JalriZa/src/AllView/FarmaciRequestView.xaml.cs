@@ -17,7 +17,6 @@ using JalriZa.State;
 using JalriZa.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XLabs.Platform.Device;
 using JalriZa.Droid;
 #if __ANDROID__
     using Android.Content;

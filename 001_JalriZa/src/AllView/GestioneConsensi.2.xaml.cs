@@ -6,7 +6,6 @@ using JalriZa.PCL;
 
 using Plugin.CurrentActivity;
 using Plugin.Messaging;
-using Plugin.Messaging.Abstractions;
 
 using Newtonsoft.Json;
 using System.Net.Http;

@@ -3,22 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using PCLStorage;
-using JalriZa.Calendar;
-using JalriZa.Log;
 using JalriZa.Masterdetail;
-using JalriZa.Masterdetail.MenuPages;
 using JalriZa.Models;
-using JalriZa.Notifiche;
 using JalriZa.PCL;
-using JalriZa.PCL.Resources.Provider;
-using JalriZa.Reminder;
-using JalriZa.SpecializedEntities;
 using JalriZa.State;
 using JalriZa.Utility;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Helper;
 
 using Newtonsoft.Json;
 

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using System.Linq;
 
-using JalriZa.BusinessLayer;
 using JalriZa.PCL;
 
 namespace JalriZa.AllView

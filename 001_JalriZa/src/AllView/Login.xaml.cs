@@ -12,7 +12,6 @@ using JalriZa.PCL;
 using JalriZa.State;
 using System.Net.Http;
 using Plugin.Messaging;
-using JalriZa.Offline;
 using JalriZa.Masterdetail;
 using Refractored.XamForms.PullToRefresh;
 using Exception = System.Exception;

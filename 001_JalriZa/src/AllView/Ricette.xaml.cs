@@ -3,10 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using PerpetualEngine.Storage;
 using Refractored.XamForms.PullToRefresh;
-using JalriZa.Helpers;
-using JalriZa.Model.api;
 using JalriZa.PCL;
-using JalriZa.VM;
 using Xamarin.Forms;
 
 namespace JalriZa.AllView

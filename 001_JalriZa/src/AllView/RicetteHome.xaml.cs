@@ -5,7 +5,6 @@ using JalriZa.Masterdetail;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using JalriZa.Controllers;
 using JalriZa.State;
 using JalriZa.Models;
 

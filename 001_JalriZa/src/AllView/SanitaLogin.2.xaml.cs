@@ -10,18 +10,15 @@ using PerpetualEngine.Storage;
 using Android.Content;
 using Android.OS;
 using Android.Webkit;
-using JaltaRia.AuthenticationSdk.Models;
 using JaltaRia.AuthenticationSdk;
 using Android.Gms.Common;
 #endif
-using Plugin.Iconize;
 using Newtonsoft.Json.Linq;
 using JalriZa.PCL;
 using JalriZa.State;
 using XLabs.Platform.Services;
 using JalriZa.AllView.Onboarding;
 using JalriZa.Masterdetail;
-using JalriZa.Views;
 
 namespace JalriZa.AllView
 {

@@ -9,17 +9,11 @@ using JalriZa.AllView.Visite;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using JalriZa.BusinessObjects;
-using JalriZa.DB;
-using JalriZa.HelperProject;
-using JalriZa.Masterdetail.Localization;
-using JalriZa.Exceptions;
-using JalriZa.ManageSerialization;
 using Newtonsoft.Json;
 using JalriZa.Masterdetail;
 using JalriZa.PCL;
 using JalriZa.ViewModels;
 using System.Linq.Expressions;
-using JalriZa.HelperProject.RestApi;
 using Plugin.Permissions.Abstractions;
 using Plugin.CurrentActivity;
 

@@ -1,4 +1,3 @@
-using JalriZa.AllClass;
 using JalriZa.PCL;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

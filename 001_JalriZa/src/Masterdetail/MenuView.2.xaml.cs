@@ -6,8 +6,6 @@ using JalriZa.AllView;
 using JalriZa.State;
 using JalriZa.PCL;
 using JalriZa.Utility;
-using JalriZa.Interfaces;
-using JalriZa.TemplatePage;
 
 namespace JalriZa.Masterdetail
 {

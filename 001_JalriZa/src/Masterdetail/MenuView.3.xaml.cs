@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using JalriZa.PCL;
-using JalriZa.Infrastructure;
 
 namespace JalriZa.Masterdetail
 {

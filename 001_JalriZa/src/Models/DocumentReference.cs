@@ -1,5 +1,3 @@
-using JalriZa.OvaliPdfGeneration;
-using JalriZa.OvaliWebServices;
 using JalriZa.State;
 using System;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using Com.JaltaRia.Authsdk;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using System.Text;
-using JalriZa.RemotePushNotification;
 using Xamarin.Forms;
 
 namespace JalriZa.Utility

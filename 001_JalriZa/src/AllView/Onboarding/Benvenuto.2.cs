@@ -2,9 +2,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using JalriZa.State;
-using JalriZa.Model.Data;
 using JalriZa.ViewModels;
-using JalriZa.Modal;
 namespace JalriZa.AllView.Onboarding
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

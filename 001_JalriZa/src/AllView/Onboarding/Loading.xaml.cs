@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using JalriZa.Backend.Notification;
 using JalriZa.State;
-using JalriZa.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

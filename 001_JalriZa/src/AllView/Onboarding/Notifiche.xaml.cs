@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,14 +1,10 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Autofac;
 using Newtonsoft.Json;
 
-using SQLite;
 
 
 using Refractored.XamForms.PullToRefresh;
-using JalriZa.PCL.DataModel.Visite;
-using JalriZa.PCL.DataModel;
 using JalriZa.PCL;
 
 namespace JalriZa.AllView.Visite

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JaltaRia.AuthenticationSdk.Plus;
 using JalriZa.Masterdetail;
 using JalriZa.Models;
 using JalriZa.PCL;
-using JalriZa.SimpleStorage;
 using JalriZa.State;
 using JalriZa.ViewModels;
 using Xamarin.Forms;

@@ -1,13 +1,4 @@
-using JalriZa.AllView.SceltaAzienda;
 using JalriZa.PCL;
-using JalriZa.PCL.Data;
-using JalriZa.PCL.Helper;
-using JalriZa.PCL.Helper.GalleryImage;
-using JalriZa.PCL.Network;
-using JalriZa.PCL.Network.HTTPRequest;
-using JalriZa.PCL.Network.OAuth2;
-using JalriZa.PCL.Service;
-using JalriZa.PCL.ViewModels;
 using Splat;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,5 @@
 using Refractored.XamForms.PullToRefresh;
 using JalriZa.BusinessObjects;
-using JalriZa.Managers;
 using JalriZa.Masterdetail;
 using JalriZa.Models;
 using JalriZa.PCL;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using JalriZa.Masterdetail;
-using JalriZa.Model;
 using JalriZa.Services;
 using JalriZa.State;
 using JalriZa.ViewModels;
