@@ -144,6 +144,11 @@ namespace JalriZa
                 }
             },
         };
+
+        /// <summary>
+        /// The authorities whose booking centres the app works with: the same catalogue.
+        /// </summary>
+        public static List<AziendaULSS> SELRIVO = VENETO;
     }
 
     /// <summary>

@@ -297,7 +297,7 @@ $@"
             {
                 // The date is stored whenever a response arrives, even if unpacking then fails and
                 // null is returned.
-                Store.Set("ITI67_Date", now, user);
+                Store.Set<DateTime>("ITI67_Date", now, user);
                 if(await UnpackRicette(jo, user)) return jo;
                 return null;
             }

@@ -6,7 +6,6 @@ using Android.Runtime;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using JalriZa.BusinessObjects;
-using static ValviniaUtils.HTTPUtils;
 using System.Threading.Tasks;
 using Android.OS;
 

@@ -295,7 +295,7 @@ namespace JalriZa
             JObject content = await ConvertJsonToJObject(StaticVariables.RVE139, StaticVariables.username139_140, StaticVariables.password139_140);
             if (content != null)
             {
-                Store.Set("CUP", content.ToString());
+                Store.Set<string>("CUP", content.ToString(), "allusers");
                 AppState.GotDatiContattoCUP = true;
             }
             return content;
@@ -308,7 +308,7 @@ namespace JalriZa
         /// </summary>
         public static string RVE_139_GetCUPContacts(string cup, string servizio)
         {
-            JObject contatti = JObject.Parse(Store.Get("CUP"));
+            JObject contatti = JObject.Parse(Store.Get<string>("CUP", "allusers"));
             if (contatti != null)
             {
                 try
@@ -388,14 +388,14 @@ namespace JalriZa
             // A null or empty array keeps the selfie and orientation already stored.
             if ((bb != null) && (bb.Length > 0))
             {
-                Store.Set("selfie", Convert.ToBase64String(bb), user);
-                Store.Set("selfie_orientation", orientation.ToString(), user);
+                Store.Set<string>("selfie", Convert.ToBase64String(bb), user);
+                Store.Set<string>("selfie_orientation", orientation.ToString(), user);
             }
         }
         public static MemoryStream GetSelfie(string user)
         {
             if (Store.ContainsKey("selfie", user))
-                return new MemoryStream(Convert.FromBase64String(Store.Get("selfie", user)));
+                return new MemoryStream(Convert.FromBase64String(Store.Get<string>("selfie", user)));
             return null;
         }
         /// <summary>
@@ -404,7 +404,7 @@ namespace JalriZa
         public static int GetSelfieOrientation(string user)
         {
             if (Store.ContainsKey("selfie_orientation", user))
-                return int.Parse(Store.Get("selfie_orientation", user));
+                return int.Parse(Store.Get<string>("selfie_orientation", user));
             return 0;
 
         }
@@ -415,14 +415,14 @@ namespace JalriZa
         public static DateTime GetLastUpdate(string user)
         {
             if (Store.ContainsKey("LastUpdate", user))
-                return DateTime.Parse(Store.Get("LastUpdate", user));
+                return DateTime.Parse(Store.Get<string>("LastUpdate", user));
             return DateTime.MinValue;
 
         }
         public static DateTime GetTokenTime(string user)
         {
             if (Store.ContainsKey("TokenTime", user))
-                return DateTime.Parse(Store.Get("TokenTime", user));
+                return DateTime.Parse(Store.Get<string>("TokenTime", user));
             return DateTime.MinValue;
 
         }
@@ -574,7 +574,7 @@ namespace JalriZa
                     }
                     // Runs even when no state was found, so the dispensed drugs are still
                     // recorded.
-                    await Erogazione(numeroricetta, url, user, prescrizioni, farmaciErogati);
+                    await Erogazione(numeroricetta, url, user, prescrizioni, farmaciErogati, ((DateTime)ricetta["resource"]["indexed"]).ToString("dd MM yyyy"));
                 }
             }
             // Cancello le ricette più vecchie di un mese

@@ -18,7 +18,7 @@ namespace JalriZa
 {
     partial class BackendManager
     {
-        public static async Task<bool> RetrievePatientData(String username, ActivityIndicatorView act, bool forceUpdate)
+        public static async Task<bool> RetrievePatientData(String username, ActivityIndicatorView act = null, bool forceUpdate = false)
         {
             try
             {
@@ -307,7 +307,7 @@ namespace JalriZa
             Store.SetEncrypted("patientJSON", patient.ToString(), cf);
         }
 
-        public static async Task<bool> RetrivePhysicianData(String username, ActivityIndicatorView act, bool forceUpdate)
+        public static async Task<bool> RetrivePhysicianData(String username, ActivityIndicatorView act = null, bool forceUpdate = false)
         {
             try
             {
@@ -382,7 +382,7 @@ namespace JalriZa
         }
 
         //Interrogazioni su fascicolo sanitario (per web view e controlli interni)
-        public static async Task<bool> RetriveRicetteDataHistory(String username, ActivityIndicatorView act)
+        public static async Task<bool> RetriveRicetteDataHistory(String username, ActivityIndicatorView act = null)
         {
             // Prescription and visit history are only fetched when consent C1 has been given.
             if (!AppState.Consensi.C1) return false;
@@ -425,7 +425,7 @@ namespace JalriZa
             }
         }
 
-        public static async Task<bool> RetriveRicetteData(String username, ActivityIndicatorView act)
+        public static async Task<bool> RetriveRicetteData(String username, ActivityIndicatorView act = null)
         {
             if (!AppState.Consensi.C1) return false;
             try
@@ -473,7 +473,7 @@ namespace JalriZa
             }
         }
 
-        public static async Task<bool> RetrieveVisiteData(String username, ActivityIndicatorView act)
+        public static async Task<bool> RetrieveVisiteData(String username, ActivityIndicatorView act = null)
         {
             if (!AppState.Consensi.C1) return false;
             try

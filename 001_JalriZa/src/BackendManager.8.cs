@@ -255,6 +255,31 @@ namespace JalriZa
 			return await GetAssistance(cf, "", "", "");
 		}
 
+		/// <summary>
+		/// Reads whether the user is served by the regional service, is a guardian and may book
+		/// visits, keeps the flags in AppState and in the store (for the offline login), and
+		/// returns the service's message for a user who is neither served nor a guardian.
+		/// </summary>
+		public static async Task<string> GetAssistance(string cf, string username, string password, string token)
+		{
+			JObject jObj = await ConvertJsonToJObject(StaticVariables.GET_ASSISTANCE + cf, username, password, token);
+			if (jObj == null)
+			{
+				AppState.Servito = false;
+				AppState.Tutore = false;
+				return "Servizio momentaneamente non disponibile. Riprova più tardi.";
+			}
+			AppState.Servito = jObj["servito"]?.Value<bool>() ?? false;
+			AppState.Tutore = jObj["tutore"]?.Value<bool>() ?? false;
+			AppState.PrenotazioneVisite = jObj["prenotazioneVisite"]?.Value<bool>() ?? false;
+			AppState.MainTutelatiPrenotazioneVisite = jObj["mainTutelatiPrenotazioneVisite"]?.Value<bool>() ?? false;
+			Store.Set<bool>("Servito", AppState.Servito, cf);
+			Store.Set<bool>("Tutore", AppState.Tutore, cf);
+			Store.Set<bool>("PrenotazioneVisite", AppState.PrenotazioneVisite, cf);
+			Store.Set<bool>("MainTutelatiPrenotazioneVisite", AppState.MainTutelatiPrenotazioneVisite, cf);
+			return jObj["messaggio"]?.Value<string>();
+		}
+
 		public static async Task<bool> GetCurrentProfilePren(string cf)
 		{
 			JObject jObj = null;

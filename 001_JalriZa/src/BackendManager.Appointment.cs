@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json.Linq;
 using JalriZa.BusinessObjects;
-using JalriZa.Services;
 using JalriZa.State;
 using System.Collections.Generic;
 using System.Linq;

@@ -24,6 +24,17 @@ namespace JalriZa
 {
     partial class BackendManager
     {
+        /// <summary>
+        /// How the CUP should get back to the patient; Phone and email are the names some callers use.
+        /// </summary>
+        public enum ContactType
+        {
+            Telefono,
+            Email,
+            Phone = Telefono,
+            email = Email
+        }
+
         public static async Task<bool> SetConsents(string email = "", string tel = "")
         {
             try
@@ -47,6 +58,21 @@ namespace JalriZa
             }
         }
 
+
+        /// <summary>
+        /// The answer of ConvertJsonToJObject as a T; a list is read from the array it wraps in
+        /// "content". Null when the call gives nothing.
+        /// </summary>
+        public static async Task<T> ConvertJsonToObject<T>(string redirUrl, string username = "", string password = "", string token = "")
+        {
+            JObject jObj = await ConvertJsonToJObject(redirUrl, username, password, token);
+            if (jObj == null)
+            {
+                return default(T);
+            }
+            JToken json = typeof(System.Collections.IList).IsAssignableFrom(typeof(T)) ? jObj["content"] : jObj;
+            return json.ToObject<T>();
+        }
 
         public static async Task<JObject> ConvertJsonToJObject(string redirUrl, string username = "", string password = "", string token = "")
         {
@@ -234,7 +260,7 @@ namespace JalriZa
 
         public static async Task<bool> RegisterNotifications(string user, string mpi, string devicetype)
         {
-            Store.Set(StoreKeys.FirstRegistration.ToString(), "1", user);
+            Store.Set<string>(StoreKeys.FirstRegistration.ToString(), "1", user);
 
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
@@ -261,7 +287,7 @@ namespace JalriZa
 
         public static async Task<bool> UnregisterNotifications(string user, string mpi, string devicetype)
         {
-            Store.Set(StoreKeys.FirstRegistration.ToString(), "1", user);
+            Store.Set<string>(StoreKeys.FirstRegistration.ToString(), "1", user);
 
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
@@ -408,7 +434,7 @@ namespace JalriZa
                 if (resp.Token != null && resp.Token != "")
                     AppState.Token = resp.Token;
 
-                Store.Set(StoreKeys.TokenTime.ToString(), DateTime.Now.ToString(), username);
+                Store.Set<string>(StoreKeys.TokenTime.ToString(), DateTime.Now.ToString(), username);
 
                 return JObject.FromObject(resp);
             }

@@ -14,7 +14,6 @@ using JalriZa.Masterdetail;
 using JalriZa.Models;
 using JalriZa.State;
 using JalriZa.PCL.Dependency;
-using Android.Telephony;
 using Android.Content;
 using Android.OS;
 using Plugin.CurrentActivity;
@@ -453,14 +452,14 @@ namespace JalriZa
  
 
 
-    class GestureManager
+    static class GestureManager
     {
         /// <summary>
         /// Adds the same recognizer instance to the view and, recursively, to its descendants
         /// through ContentView, RelativeLayout and StackLayout. An exact type match is used, so
         /// subclasses of these layouts do not recurse.
         /// </summary>
-        public static void AddGesture(View v, IGestureRecognizer gest)
+        public static void AddGesture(this View v, IGestureRecognizer gest)
         {
             if (v == null || gest == null)
                 return;

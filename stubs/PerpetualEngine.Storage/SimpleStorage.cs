@@ -37,6 +37,14 @@ namespace PerpetualEngine.Storage
             set { folder = value; }
         }
 
+        /// <summary>
+        /// Android hands the application context here before any use; the folder itself comes
+        /// from Folder.
+        /// </summary>
+        public static void SetContext(Android.Content.Context context)
+        {
+        }
+
         public static SimpleStorage EditGroup(string group)
         {
             return new SimpleStorage(group);

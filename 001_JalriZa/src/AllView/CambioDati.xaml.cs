@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Net.Http;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using JalriZa.State;
 using JalriZa.Models;
 using JalriZa.Masterdetail;

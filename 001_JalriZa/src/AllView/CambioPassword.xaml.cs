@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using JalriZa.State;
 using System.Net.Http;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using JalriZa.Models;
 using JalriZa.Masterdetail;
 

@@ -94,11 +94,11 @@ namespace JalriZa.AllView
             };
 
             ((App)Application.Current).menuView.PopUpDouble(
-                headers: "Gestione dei Consensi",
-                content: content,
-                ok: "Nego il consenso",
-                annuDict: "annulla",
-                btnOk: () =>
+                title: "Gestione dei Consensi",
+                contentView: content,
+                btn1Text: "Nego il consenso",
+                btn2Text: "annulla",
+                func1: () =>
                 {
                     // The returned Task is not awaited, so the lambda returns false at once while
                     // the backend call continues; any failure is reported by DenyConsent's own
@@ -106,16 +106,11 @@ namespace JalriZa.AllView
                     BtnNegoConsensoClicked();
                     return false;
                 },
-                btnAnnu: () =>
+                func2: () =>
                 {
                     ((App)Application.Current).menuView.CloseAlert(false);
                     return false;
-                },
-                okBtnStyle: null,
-                dismissByTap: false,
-                dismissEnabled: true,
-                stackMode: false,
-                okVisible: !AppState.IsUtentePrincipale);
+                });
         }
 
         static async Task DenyConsentTutelato()
@@ -180,25 +175,20 @@ namespace JalriZa.AllView
             else
             {
                 ((App)Application.Current).menuView.PopUpDouble(
-                headers: "Gestione dei Consensi",
-                content: HelpManager.GetContentViewFromKey(string.Format(HelpManager.GetHelpDict()["ConfermaRevocoConsenso"]), TextAlignment.Start),
-                ok: "Procedo a negare il consenso",
-                annuDict: "annulla",
-                btnOk: () =>
+                title: "Gestione dei Consensi",
+                contentView: HelpManager.GetContentViewFromKey(string.Format(HelpManager.GetHelpDict()["ConfermaRevocoConsenso"]), TextAlignment.Start),
+                btn1Text: "Procedo a negare il consenso",
+                btn2Text: "annulla",
+                func1: () =>
                 {
                     BtnNegoConsensoTutelatoClicked();
                     return false;
                 },
-                btnAnnu: () =>
+                func2: () =>
                 {
                     ((App)Application.Current).menuView.CloseAlert(false);
                     return false;
-                },
-                okBtnStyle: null,
-                dismissByTap: false,
-                dismissEnabled: true,
-                stackMode: false,
-                okVisible: false);
+                });
             }
         }
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using JalriZa.ViewModels;
-using static JalriZa.GlobalDefinitions.GlobalDefinitions;
 using JalriZa.Masterdetail;
 
 namespace JalriZa.AllView
@@ -36,7 +35,7 @@ namespace JalriZa.AllView
         /// <summary>
         /// Returns Task, so the XAML Clicked handler cannot await it.
         /// </summary>
-        public async Task Prenota_Clicked(System.Object sender, System.EventArgs e)
+        public async void Prenota_Clicked(System.Object sender, System.EventArgs e)
         {
             // The sound is awaited before the body content is swapped, so the effect starts while
             // this element is still on screen.

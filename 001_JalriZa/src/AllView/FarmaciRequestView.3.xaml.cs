@@ -8,7 +8,6 @@ using JalriZa.Masterdetail;
 namespace JalriZa.AllView
 {
     [global::Xamarin.Forms.Xaml.XamlFilePath ("AllView\\FarmaciRequestView.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilation (global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class FarmaciRequestView : global::Xamarin.Forms.ContentView, IConfigurationSerializer
     {
         [global::System.CodeDom.Compiler.GeneratedCode ("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]

@@ -100,7 +100,7 @@ namespace JalriZa.AllView {
             FarmaciList.Margin = new Thickness(10D, 5D, 10D, 0D);
             FarmaciList.BackgroundColor = GetResource<Color>("white");
             DataTemplate farmaciTemplate = new DataTemplate();
-            FarmaciItemTemplate templateLoader = new FarmaciItemTemplate();
+            FarmacoItemTemplate templateLoader = new FarmacoItemTemplate();
             templateLoader.parentValues = new object[] { farmaciTemplate, FarmaciList, listLayout, listBorder, mainLayout, rootLayout, this };
             templateLoader.root = this;
             ((Xamarin.Forms.Internals.IDataTemplate)farmaciTemplate).LoadTemplate = templateLoader.LoadDataTemplate;

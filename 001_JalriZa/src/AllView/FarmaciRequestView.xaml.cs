@@ -228,7 +228,7 @@ namespace JalriZa.AllView
                 nums = medData["TelefonoAmbulatorio"].ToList().Select(s => s.ToString()).ToList();
             }
 
-            string tel = Store.GetEncrypted("medicoTelefono");
+            string tel = Store.GetEncrypted("medicoTelefono", AppState.CurrentCF);
             if (!string.IsNullOrEmpty(tel))
             {
                 nums.AddRange(tel.Split(' ').ToList());
@@ -239,8 +239,8 @@ namespace JalriZa.AllView
             {
                 if (nums.Count > 1)
                 {
-                    var r = await HelpManager.RunCommand(ActionSheetAction.ACTION_SHEET);
-                    if (r != ((bool?)false))
+                    var r = await HelpManager.RunCommand(ActionSheetAction.ACTION_SHEET, nums);
+                    if (r is ActionSheetChoice)
                     {
                         ActionSheetChoice choice = (ActionSheetChoice)r;
                         string s = choice.Choice;

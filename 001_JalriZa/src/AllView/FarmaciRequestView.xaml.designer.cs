@@ -10,6 +10,9 @@ namespace JalriZa.AllView
     {
         private sealed partial class FarmacoItemTemplate
         {
+            internal object[] parentValues;
+            internal FarmaciRequestView root;
+
             internal object LoadDataTemplate()
             {
                 ToggleButton toggleButton = new ToggleButton();

@@ -65,7 +65,7 @@ namespace JalriZa.AllView
         /// </summary>
         async void OpenFarmacoDetail(object sender, EventArgs e)
         {
-            await HelpManager.playEffect(MENU: true);
+            await HelpManager.playEffect(true);
             ((App)Application.Current).menuView.PopUpSingle(GetDettagliFarmaco(), null,
                                                      null,
                                                      headers["DettagliFarmacista"],

@@ -9,7 +9,6 @@ using Plugin.Messaging;
 
 using Newtonsoft.Json;
 using System.Net.Http;
-using XamarinShortcutBadger;
 
 using Refractored.XamForms.PullToRefresh;
 
@@ -21,10 +20,26 @@ using Android.Content.PM;
 
 namespace JalriZa.AllView
 {
-	[XamlCompilation (XamlCompilationOptions.Compile)]
 	[Xamarin.Forms.Xaml.XamlFilePathAttribute ("AllView/Consensi/GestioneConsensi.xaml")]
 	public partial class GestioneConsensi : ContentView, IConfigurationSerializer
 	{
+		private CustomButton btnGestisci;
+		private CustomButton btnGestisciConsensi;
+		private CustomLabel icon1;
+		private CustomLabel icon2;
+		private CustomLabel icon3;
+		private CustomLabel lbl1;
+		private CustomLabel lbl2;
+		private CustomLabel lbl3;
+		private CustomLabel lblConsensiNomeCognome;
+		private StackLayout mainStack;
+		private StackLayout nessunConsenso;
+		private CustomLabel NoConsensiTitle;
+		private CustomLabel PageTextConsensiMancanti;
+		private PullToRefreshLayout pullToRefresh;
+		private CustomLabel scopriConsensi;
+		private StackLayout stk2;
+
 		public GestioneConsensi ()
 		{
 			InitializeComponent ();

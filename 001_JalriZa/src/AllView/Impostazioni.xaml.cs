@@ -13,7 +13,7 @@ namespace JalriZa.AllView
 			InitializeComponent();
 			var dict = HelpManager.GetHeaderDict();
 
-			MenuPage rootPage = ((App)App.Current).menuView;
+			MenuView rootPage = ((App)App.Current).menuView;
 			// The indexer throws KeyNotFoundException if the header dictionary has no
 			// "Impostazioni" key.
 			rootPage.MenuHeader.Text = dict["Impostazioni"];

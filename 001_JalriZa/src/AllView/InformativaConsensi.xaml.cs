@@ -76,7 +76,7 @@ namespace JalriZa.AllView
             view.Source = html;
         }
 
-        void GoToManage()
+        void GoToManage(object sender, EventArgs e)
         {
             if (hasReadAll)
             {

@@ -29,7 +29,7 @@ namespace JalriZa.AllView
 
             // Stored as a culture-dependent local-time string, so readers must parse it with the
             // same culture.
-            Store.Set("DateLastNoticeRead", DateTime.Now.ToString(), "allusers");
+            Store.Set<string>("DateLastNoticeRead", DateTime.Now.ToString(), "allusers");
 
             // InitializeAsync contains no await, so it runs to completion here and the overlay is
             // shown and hidden within the constructor.

@@ -27,6 +27,21 @@ namespace JalriZa.AllView
         /// </summary>
         private StackLayout PupUpBackground;
         private StackLayout MainRelativeLayout;
+        private ContentView PopUp;
+        private ContentView LoadingOverlay;
+        private CustomLabel PopUpTitle;
+        private CustomLabel PopUpText;
+        private CustomButton PopUpButton;
+        private CustomButton GotoStoreButton;
+        private StackLayout popUpClose;
+        private StackLayout GoToStoreClose;
+        private ActivityIndicatorView act = new ActivityIndicatorView { IsVisible = false };
+        private JalriZa.BusinessObjects.Aggiornamento agg;
+        private System.Collections.Generic.Dictionary<string, string> helps = Masterdetail.HelpManager.GetHelpDict();
+        /// <summary>
+        /// Starts at 0, so a wait blocks until the popup is dismissed.
+        /// </summary>
+        private System.Threading.SemaphoreSlim semaphore = new System.Threading.SemaphoreSlim(0);
 
         /// <summary>
         /// Costruttore classe Login
@@ -89,6 +104,74 @@ namespace JalriZa.AllView
 
             setAccessibilityGruppi();
             setAccessibilityPage();
+            AttachEvents();
+        }
+
+        private void AttachEvents()
+        {
+            AddTap(stkSpid, stkSpid_Tap);
+            AddTap(stkCie, stkCie_Tap);
+            AddTap(stkSegnalazioni, stkSegnalazioni_Tap);
+            AddTap(stkScopri, openFaq);
+            AddTap(stkVers, versione_Tap);
+        }
+
+        private static void AddTap(View view, EventHandler handler)
+        {
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += handler;
+            GestureManager.AddGesture(view, tap);
+        }
+
+        /// <summary>
+        /// The popup of ShowAlert and ShowUpdateAlert, shown at the centre over PupUpBackground:
+        /// its button or close link hides it and releases the waiting caller; the store button
+        /// and the update's close link open the store first.
+        /// </summary>
+        private void CreatePopUp()
+        {
+            LoadingOverlay = new ContentView { IsVisible = false };
+            PopUpTitle = CreateLabel("", LayoutOptions.Center, LayoutOptions.StartAndExpand, "BaseFont", "fontXL", "black");
+            PopUpTitle.FontAttributes = FontAttributes.Bold;
+            PopUpText = CreateLabel("", LayoutOptions.Start, LayoutOptions.Center, "BaseFont", "fontM", "black");
+            PopUpText.Margin = new Thickness(10, 10, 10, 20);
+            popUpClose = new StackLayout { HorizontalOptions = LayoutOptions.EndAndExpand, Children = { CreateLabel("CHIUDI", LayoutOptions.Center, LayoutOptions.Center, "BaseFont", "fontS", "primary") } };
+            GoToStoreClose = new StackLayout { HorizontalOptions = LayoutOptions.EndAndExpand, IsVisible = false, Children = { CreateLabel("CHIUDI", LayoutOptions.Center, LayoutOptions.Center, "BaseFont", "fontS", "primary") } };
+            PopUpButton = new CustomButton { BackgroundColor = StaticVariables.PRIMARY, TextColor = StaticVariables.WHITE, Margin = new Thickness(10, 0, 10, 10) };
+            GotoStoreButton = new CustomButton { Text = "Aggiorna ora", IsVisible = false, BackgroundColor = StaticVariables.PRIMARY, TextColor = StaticVariables.WHITE, Margin = new Thickness(10, 0, 10, 10) };
+            PopUp = new ContentView
+            {
+                IsVisible = false,
+                BackgroundColor = StaticVariables.WHITE,
+                Content = new StackLayout
+                {
+                    Children =
+                    {
+                        new StackLayout { Orientation = StackOrientation.Horizontal, Margin = new Thickness(10), Children = { PopUpTitle, popUpClose, GoToStoreClose } },
+                        PopUpText, PopUpButton, GotoStoreButton, LoadingOverlay
+                    }
+                }
+            };
+            EventHandler close = async (s, e) =>
+            {
+                bool toStore = s == GotoStoreButton || s == GoToStoreClose;
+                PopUpButton.IsVisible = true;
+                popUpClose.IsVisible = true;
+                GotoStoreButton.IsVisible = false;
+                GoToStoreClose.IsVisible = false;
+                await Masterdetail.HelpManager.playEffect(false);
+                CloseAlert();
+                if (toStore)
+                {
+                    ((App)Xamarin.Forms.Application.Current).GoToStore();
+                }
+                semaphore.Release();
+            };
+            PopUpButton.Clicked += close;
+            GotoStoreButton.Clicked += close;
+            AddTap(popUpClose, close);
+            AddTap(GoToStoreClose, close);
+            MainRelativeLayout.Children.Add(PopUp);
         }
 
         /// <summary>
@@ -248,6 +331,7 @@ namespace JalriZa.AllView
             AbsoluteLayout.SetLayoutBounds(MainRelativeLayout, new Rectangle(0.5, 0.5, -1, -1));
             AbsoluteLayout.SetLayoutFlags(MainRelativeLayout, AbsoluteLayoutFlags.PositionProportional);
             mainLayout.Children.Add(MainRelativeLayout);
+            CreatePopUp();
 
             Content = mainLayout;
         }
@@ -477,8 +561,8 @@ namespace JalriZa.AllView
         /// <param name="e"></param>
         private void stkSegnalazioni_Tap(Object sender, EventArgs e)
         {
-            // Opens the notices page on this page's navigation stack.
-            Navigation.PushAsync(new AllView.SegnalaPage());
+            // Opens the notices page in place of this one; its back returns to a new Login.
+            Xamarin.Forms.Application.Current.MainPage = new ListaSegnalazioniPage();
         }
 
 

@@ -18,7 +18,7 @@ namespace JalriZa.AllView {
             } else {
                 // Replacing MainPage inside the constructor discards this page before it is ever
                 // shown.
-                global::Xamarin.Forms.Application.Current.MainPage = new global::JalriZa.Login();
+                global::Xamarin.Forms.Application.Current.MainPage = new global::JalriZa.AllView.Login();
             }
             this.attchEvents();
         }
@@ -39,7 +39,7 @@ namespace JalriZa.AllView {
 
         private async void back(object sender, global::System.EventArgs e) {
             await global::JalriZa.Masterdetail.HelpManager.animateView(this.btnBack);
-            global::Xamarin.Forms.Application.Current.MainPage = new global::JalriZa.Login();
+            global::Xamarin.Forms.Application.Current.MainPage = new global::JalriZa.AllView.Login();
         }
 
         protected override bool OnBackButtonPressed() {

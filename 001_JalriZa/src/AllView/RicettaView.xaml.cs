@@ -4,7 +4,6 @@ using System.Linq;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
 using Xamarin.Forms.Xaml;
 using JalriZa.BusinessObjects;
 using JalriZa.Masterdetail;

@@ -11,7 +11,6 @@ using Android.Content;
 using Android.OS;
 using Android.Webkit;
 using JaltaRia.AuthenticationSdk;
-using Android.Gms.Common;
 #endif
 using Newtonsoft.Json.Linq;
 using JalriZa.PCL;
@@ -286,7 +285,7 @@ namespace JalriZa.AllView
 		}
 
 
-		public static async Task FetchForRecipesInBackground(string username, ActivityIndicatorView act)
+		public static async Task FetchForRecipesInBackground(string username, ActivityIndicatorView act = null)
         {
 
 			if (!Store.ContainsKey("FirstDownload", username)) { //se è la prima volta che lancio in background l'app, mi scarico lo storico delle ricette dal backend

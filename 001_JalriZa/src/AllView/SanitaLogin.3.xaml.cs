@@ -1,11 +1,46 @@
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using ScrollView = Xamarin.Forms.ScrollView;
+using Application = Xamarin.Forms.Application;
+using System.Collections.Generic;
 using JalriZa.PCL;
 
 namespace JalriZa.AllView
 {
     public partial class SanitaLogin : ContentPage
     {
+        private ActivityIndicatorView act;
+        private JalriZa.BusinessObjects.Aggiornamento agg;
+        private CustomButton btnAccedi;
+        private CustomLabel btnBack;
+        private CustomLabel btnHideShow;
+        private Frame frameTesto;
+        private Frame frameTitle;
+        private CustomButton GotoStoreButton;
+        private StackLayout GoToStoreClose;
+        private WebView infoText;
+        private Label labelArrow;
+        private Label labelComunicazione;
+        private CustomLabel lblBack;
+        private CustomLabel lblHideShow;
+        private CustomLabel lblPasswordDimenticata;
+        private ContentView LoadingOverlay;
+        private RelativeLayout MainRelativeLayout;
+        private ScrollView mainScroll;
+        private ContentView PopUp;
+        private CustomButton PopUpButton;
+        private StackLayout popUpClose;
+        private CustomLabel PopUpText;
+        private CustomLabel PopUpTitle;
+        private CustomLabel quiLabel;
+        private StackLayout stkHideShow;
+        private StackLayout stkInfo;
+        private StackLayout stkInfoLabel;
+        private StackLayout stkQui;
+        private List<string> Suggestions;
+        private CustomAutoComplete txtCF;
+        private CustomEntry txtPassword;
+
         /// <summary>
         /// Casts the resource straight to T; a missing key or wrong type throws.
         /// </summary>
@@ -347,7 +382,7 @@ namespace JalriZa.AllView
 
             pageStack.Children.Add(formStack);
             mainScroll.Content = pageStack;
-            MainRelativeLayout.Children.Add(mainScroll);
+            ((Layout<View>)MainRelativeLayout).Children.Add(mainScroll);
             Content = MainRelativeLayout;
         }
     }

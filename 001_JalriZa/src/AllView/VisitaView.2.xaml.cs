@@ -14,7 +14,6 @@ using JalriZa.Masterdetail;
 using JalriZa.PCL;
 using JalriZa.ViewModels;
 using System.Linq.Expressions;
-using Plugin.Permissions.Abstractions;
 using Plugin.CurrentActivity;
 
 #if __ANDROID__

@@ -7,10 +7,8 @@ namespace JalriZa.AllView
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VisiteView : ContentView, IConfigurationSerializer
     {
-        public VisiteView()
-        {
-            InitializeComponent();
-        }
+        private CustomLabel lblDisp;
+        private ListView ListaRicette;
 
         /// <summary>
         /// Builds the view in code; resource keys must exist in Application resources or the

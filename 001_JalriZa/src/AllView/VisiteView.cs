@@ -8,6 +8,8 @@ namespace JalriZa.AllView
 	{
 		private sealed partial class nv
 		{
+			internal VisiteView root;
+
 			/// <summary>
 			/// Builds the visual tree of one list row and returns it as a ViewCell. It is called
 			/// once per cell the list creates, so nothing built here is shared between rows.
@@ -388,7 +390,7 @@ namespace JalriZa.AllView
 			/// this twice with the same name for one cell fails. StyleId is filled only when empty,
 			/// so a StyleId set earlier is kept.
 			/// </summary>
-			private static void RegisterName (INameScope nameScope, string name, Element element)
+			private static void RegisterName (INameScope nameScope, string name, Xamarin.Forms.Element element)
 			{
 				NameScope.SetNameScope (element, nameScope);
 				nameScope.RegisterName (name, element);
@@ -406,7 +408,7 @@ namespace JalriZa.AllView
 			/// </summary>
 			private T StaticResource<T> (string key)
 			{
-				for (Element element = root; element != null; element = element.Parent) {
+				for (Xamarin.Forms.Element element = root; element != null; element = element.Parent) {
 					var visualElement = element as VisualElement;
 					object value;
 					if (visualElement != null && visualElement.Resources != null && visualElement.Resources.TryGetValue (key, out value))

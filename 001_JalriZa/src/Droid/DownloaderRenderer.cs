@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Media;
 using Android.OS;
 using JalriZa.PCL.CustomControl;
-using JalriZa.PCL.Pages;
 using JalriZa.Utility;
 using System;
 using Xamarin.Forms;

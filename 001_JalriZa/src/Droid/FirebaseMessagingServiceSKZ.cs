@@ -10,10 +10,8 @@ using Firebase.Iid;
 using Xamarin.Forms;
 
 using JalriZa.Backend;
-using JalriZa.Backend.Database;
 using JalriZa.Backend.Notification;
 using JalriZa.Utility;
-using JalriZa.Managers; 
 
 using PerpetualEngine.Storage;
 using Splat;
@@ -61,9 +59,9 @@ namespace JalriZa.Droid
                         SimpleStorage.SetContext(ApplicationContext);
                         // Store.Get is used unchecked on the first message; with a stored 0 the
                         // badge becomes 1.
-                        nextValue = 1 + Store.Get<int>("badge");
+                        nextValue = 1 + Store.Get<int>("badge", "");
                         ME.Leolin.Shortcutbadger.ShortcutBadger.ApplyCount(ApplicationContext, nextValue);
-                        Store.Set<int>("badge", nextValue);
+                        Store.Set<int>("badge", nextValue, "");
                     }
                     catch (Exception)
                     {

@@ -6,6 +6,7 @@ using Android.OS;
 using Android.Graphics;
 using Firebase.Messaging;
 using JalriZa.Backend.Notification;
+using NotificationException = JalriZa.Backend.Notification.NotificationException;
 using Firebase.Iid;
  
 

@@ -19,20 +19,15 @@ using System.Net.Security;
 using Plugin.Permissions;
 using System.Net;
 using System.Collections.Generic;
-using System.Diagnostics;
-using SanitaKm0.Core.Backend;
-using JalriZa.Managers;
 using JalriZa.State;
 using JalriZa;
 using JaltaRia.AuthenticationSdk;
 using PerpetualEngine.Storage;
 
 using Firebase.Iid;
-using Xamarin.Android;
 using Android.Graphics.Drawables;
 using JalriZa.AllView;
 using JalriZa.Utility;
-using SanitaKm0.Core.Utility;
 using Android.Webkit;
 using System.Security.Cryptography;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using JalriZa.PCL;
 using JalriZa.State;
@@ -12,6 +13,27 @@ namespace JalriZa.Masterdetail {
     /// from the third-person "TUT" tables (HEADERTUT, MENULABELSTUT, HELPTUT).
     /// </summary>
     class HelpManager {
+        /// <summary>
+        /// Texts shown outside the help dictionary; "username" is replaced by the profile's name.
+        /// </summary>
+        public static class testiaPP2
+        {
+            public static string test1 = "Stai consultando il profilo di username: le informazioni in questa schermata riguardano username.";
+        }
+
+        /// <summary>
+        /// Runs a command that needs the user's answer. ACTION_SHEET offers the choices and gives
+        /// an ActionSheetChoice, or false when the sheet is dismissed.
+        /// </summary>
+        public static async Task<object> RunCommand(ActionSheetAction action, IEnumerable<string> choices)
+        {
+            string choice = await Application.Current.MainPage.DisplayActionSheet("Scegli il numero", "Annulla", null, choices.ToArray());
+            if (choice == null || choice == "Annulla")
+            {
+                return false;
+            }
+            return new ActionSheetChoice { Choice = choice };
+        }
         /// <summary>
         /// Keyed by Device.RuntimePlatform. On any platform other than "Android" or "iOS", the
         /// FONT_FAMILY lookups in the view builders below throw KeyNotFoundException.
@@ -465,11 +487,11 @@ namespace JalriZa.Masterdetail {
                 // The "_OK" flag is written right after PopUpSingle is called, per user. Any later
                 // call for the same CF then hits the early return above.
                 if (key == "AlertInvioRichiesta") {
-                    Store.Set("AlertInvioRichiesta_OK", "OK", AppState.CurrentCF);
+                    Store.Set<string>("AlertInvioRichiesta_OK", "OK", AppState.CurrentCF);
                 }
 
                 if (key == "AlertAggiuntaContatto") {
-                    Store.Set("AlertAggiuntaContatto_OK", "OK", AppState.CurrentCF);
+                    Store.Set<string>("AlertAggiuntaContatto_OK", "OK", AppState.CurrentCF);
                 }
             } else if (key.Contains("£")) {
                 if (Xamarin.Forms.Application.Current == null || ((App)Xamarin.Forms.Application.Current).menuView == null)
@@ -755,5 +777,15 @@ namespace JalriZa.Masterdetail {
                 return s;
             }
         }
+    }
+
+    public enum ActionSheetAction
+    {
+        ACTION_SHEET
+    }
+
+    public class ActionSheetChoice
+    {
+        public string Choice { get; set; }
     }
 }

@@ -32,6 +32,16 @@ namespace JalriZa.Masterdetail
             Offline.Text = helps[text];
         }
 
+        // _popUpShowing is true while a pop-up is open; _onBoardingShowing while that pop-up is the
+        // onboarding over VisiteView, which the back button must not close.
+        private bool _popUpShowing, _onBoardingShowing;
+
+        // The next double pop-up's first button starts enabled only when isBtn1Enabled is true (a
+        // caller clears it to keep the button off until its entry has text, CloseAlert sets it back);
+        // btn1Reference is that button, so the caller can enable it later.
+        public bool isBtn1Enabled = true;
+        public CustomButton btn1Reference;
+
         public void PopUpSingle(ContentView contentView, Func<object> btnFunc = null, Func<object> closeFunc = null, string title = "Info", string btnText = "Ok", bool urgente = false, bool isBtnVisible = true, bool isBtnNegative = false, FormattedString fTitle = null, bool isRating = false, bool btnOpenPopUp = false, bool showCloseIcon = true)
         {
             #region CLOSE POP UP

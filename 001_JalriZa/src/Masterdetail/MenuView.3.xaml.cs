@@ -6,11 +6,17 @@ namespace JalriZa.Masterdetail
 {
     public partial class MenuView : ContentView
     {
+        // Side panel state: _panelShowing is the state the panel is in or moving to, _panelMoving
+        // is true while it slides. _panelWidth matches the 280 WidthConstraint of sideMenu in the
+        // xaml.
+        private bool _panelShowing, _panelMoving;
+        private double _panelWidth = 280;
+
         /// <summary>
         /// Toggles the side panel between shown (X = 0) and hidden (X = -width, e.g. -280 for a
         /// 280-wide panel); apriForzatamente then picks a section to open once movement ends.
         /// </summary>
-        private async void slideMenu(string apriForzatamente)
+        public async void AnimatePanel(string apriForzatamente = null)
         {
             // Set before the first await and cleared only after the panel settles; this stays true
             // if anything outside the caught animation throws.

@@ -17,6 +17,92 @@ namespace JalriZa.Masterdetail
     public partial class MenuView : ContentView
     {
         /// <summary>
+        /// Help key of the page on screen (a HelpManager.HELP/HELPTUT key, parts joined by "£" as
+        /// HelpManager.ShowAlert takes them). Every page sets it; nothing here reads it yet.
+        /// </summary>
+        public string infoPopUp;
+
+        // Names for the side menu and the info message: nome/cognome of the logged-in user,
+        // nomeTutelato/cognomeTutelato of the profile on screen, from the store ("" if missing).
+        private string nome => Stored("nome", AppState.LoginCF);
+        private string cognome => Stored("cognome", AppState.LoginCF);
+        private string nomeTutelato => Stored("nome", AppState.CurrentCF);
+        private string cognomeTutelato => Stored("cognome", AppState.CurrentCF);
+        private static string Stored(string key, string cf, string fallback = "") => Store.ContainsKey(key, cf) ? Store.GetEncrypted(key, cf) : fallback;
+
+        // Help texts of the profile on screen (HELP or HELPTUT).
+        private System.Collections.Generic.Dictionary<string, string> helps => HelpManager.GetHelpDict();
+
+        public MenuView()
+        {
+            InitializeComponent();
+            AttachEvent();
+            // sideMenu's X follows _panelShowing, so a layout pass after a slide (for example when
+            // a menu level is shown) leaves the panel where AnimatePanel put it.
+            RelativeLayout.SetXConstraint(sideMenu, Constraint.RelativeToParent(p => _panelShowing ? 0 : -_panelWidth));
+            // The menu starts on the logged-in user's profile; its entries follow AppState.MenuManager.
+            menuUsername.Text = nome + " " + cognome;
+            SetImage();
+            changeMenuLabels();
+            popolaProfiliCollegati();
+            AppState.MenuManager.PropertyChanged += (s, e) => applyMenuVisibilities();
+            AppState.MenuManager.handleVisibilities();
+        }
+
+        /// <summary>
+        /// Shows, hides or greys each side-menu entry as AppState.MenuManager says. A Disabilitato
+        /// entry stays tappable: its handler shows the missing-consents popup. The rows about the
+        /// dependant show only while a linked profile is on screen.
+        /// </summary>
+        private void applyMenuVisibilities()
+        {
+            var m = AppState.MenuManager;
+            void show(View v, Models.MenuVisibility mv) { v.IsVisible = mv != Models.MenuVisibility.Nascosto; v.Opacity = mv == Models.MenuVisibility.Disabilitato ? 0.5 : 1; }
+            show(Ricette, m.LeMieRicette); show(Medico, m.IlMioMedico); show(Certificati, m.IMieiCertificati); show(Profilo, m.IlMioProfilo);
+            show(ProfiliCollegati, m.ProfiliCollegati); show(GestioneConsensi, m.GestioneConsensi); show(GestioneConsensiTutelato, m.GestioneConsensiTutelato);
+            show(DatiContatto, m.DatiContatto); show(CambioPassword, m.CambioPw); show(ImpostazioneCup, m.ImpostazioneCup); show(ImpostazioneCupTut, m.ImpostazioneCupTut);
+            show(RiepilogoRicette, m.RiepilogoRicette); show(IMieiFarmaci, m.IMieiFarmaci); show(VisiteEdEsami, m.VisiteEdEsami); show(ArchivioRicette, m.ArchivioRicette);
+            show(Termini, m.Link); show(Privacy, m.Link); show(Crediti, m.Link); show(logOut, m.Esci);
+            fraseMainViewTutelato.IsVisible = returnToMainProfile.IsVisible = !AppState.IsUtentePrincipale;
+        }
+
+        /// <summary>
+        /// Rebuilds the linked-profile rows under lblProfiliCollegatiStack, one per AppState.Tutelati
+        /// entry (stored name, else the fiscal code); tapping a row switches to that profile. The
+        /// header row shows only when there is a linked profile.
+        /// </summary>
+        public void popolaProfiliCollegati()
+        {
+            stkProfili.Children.Clear();
+            lblProfiliCollegatiStack.IsVisible = AppState.Tutelati.Count > 0;
+            foreach (var cf in AppState.Tutelati)
+            {
+                string n = Stored("nome", cf, cf), c = Stored("cognome", cf);
+                var row = new CustomLabel { Text = n + " " + c, Margin = new Thickness(30, 8, 10, 8), TextColor = StaticVariables.BLACK };
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += async (s, e) => { await HelpManager.playEffect(false); await changeProfile(cf, n, c); };
+                GestureManager.AddGesture(row, tap);
+                stkProfili.Children.Add(row);
+            }
+        }
+
+        // First button of the missing-consents popup.
+        private void GoToGestioneConsensi() => _ = LoadGestioneConsensi();
+
+        /// <summary>
+        /// One-button alert (the info button's message for a dependant); onClose runs, with null,
+        /// once the button is tapped.
+        /// </summary>
+        private static class MessageService
+        {
+            public static async void Show(string title, string message, string button, Action<object> onClose)
+            {
+                await Application.Current.MainPage.DisplayAlert(title, message, button);
+                onClose?.Invoke(null);
+            }
+        }
+
+        /// <summary>
         /// Switches the whole app to the profile identified by cf. CurrentCF is set first because
         /// the consent load, icon and backend calls below all read from or key on it. Shows the
         /// loading overlay until the data for the new profile has been fetched.
@@ -278,8 +364,8 @@ namespace JalriZa.Masterdetail
             };
             GestureManager.AddGesture(backMenuButton, backTap);
 
-            // For the main user the info button opens the help page and passes on the login
-            // username. For a dependant it only shows a message with the placeholder "username"
+            // For the main user the info button shows the help text of the page on screen
+            // (infoPopUp). For a dependant it only shows a message with the placeholder "username"
             // replaced by the dependant's name. The booking settings screen can veto either
             // action.
             TapGestureRecognizer tgrOpenPanel2 = new TapGestureRecognizer();
@@ -294,20 +380,14 @@ namespace JalriZa.Masterdetail
                         {
 
                             await HelpManager.playEffect(false);
-                            ((MasterPage)Application.Current.MainPage).gotoHelpPage();
-
-                            string username = AppState.GestoreBck.Username;
-                            ((MasterPage)Application.Current.MainPage).rootPage.ImpostaInfoDispositivo(username);
+                            await HelpManager.ShowAlert(infoPopUp);
                         }
                     }
                     else
                     {
                         await HelpManager.playEffect(false);
 
-                        ((MasterPage)Application.Current.MainPage).gotoHelpPage();
-
-                        string username = AppState.GestoreBck.Username;
-                        ((MasterPage)Application.Current.MainPage).rootPage.ImpostaInfoDispositivo(username);
+                        await HelpManager.ShowAlert(infoPopUp);
 
                     }
                 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using JalriZa.BusinessObjects;
 using JalriZa.Backend.AppVersion.Model;
+using Aggiornamento = JalriZa.BusinessObjects.Aggiornamento;
 using Newtonsoft.Json.Linq;
 
 namespace JalriZa.Utility

@@ -19,6 +19,9 @@ namespace JalriZa.ViewModels
             Prenotazione = disponibilita;
         }
 
+        public string DataDisponibilita => _dataDisponibilita.ToString("dd/MM/yyyy");
+        public string OraDisponibilita => _dataDisponibilita.ToString("HH:mm");
+
         public string Luogo { get; private set; }
         public DateTime DataFineCancellazionePrenotazione => _dataFineCancellazione;
 

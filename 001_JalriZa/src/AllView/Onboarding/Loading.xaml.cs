@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using JalriZa.Backend.Notification;
+using NotificationException = JalriZa.Backend.Notification.NotificationException;
 using JalriZa.State;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

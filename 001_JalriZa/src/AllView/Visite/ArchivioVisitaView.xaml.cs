@@ -14,6 +14,8 @@ namespace JalriZa.AllView.Visite
 {
     public partial class ArchivioVisitaView : IConfigurationSerializer
     {
+        private global::JalriZa.BusinessObjects.PrescrizioneVisita prescrizioneVisita;
+        private global::JalriZa.ViewModels.VisitaViewModel visitaViewModel;
         Dictionary<string, string> helps = HelpManager.GetHelpDict();
         /// <summary>
         /// This constructor leaves prescrizioneVisita null. SetConfiguration must supply it before
@@ -188,7 +190,7 @@ namespace JalriZa.AllView.Visite
         {
             ((App)Xamarin.Forms.Application.Current).menuView.BodyAreaContentView.Content = new VisitaView(visitaViewModel);
         }
-        public async Task restoreBtn_Clicked(object sender, EventArgs e) 
+        public async void restoreBtn_Clicked(object sender, EventArgs e) 
         {
             // Contact details and CUP contacts are loaded first, only if they are not already held
             // in AppState.

@@ -75,7 +75,7 @@ namespace JalriZa.AllView.Visite
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				Margin = new Thickness(5, 5, 5, 5),
 				BackgroundColor = (Color)Application.Current.Resources["white"],
-				ItemTemplate = new DataTemplate(LoadItemTemplate)
+				ItemTemplate = CreateVisitaItemTemplate()
 			};
 			ListaRicette.SetBinding(ListView.RefreshCommandProperty, "RefreshCommand");
 			ListaRicette.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);

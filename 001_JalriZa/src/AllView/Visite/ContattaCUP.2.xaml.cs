@@ -8,6 +8,24 @@ namespace JalriZa.AllView.Visite
 {
     public partial class ContattaCUP : ContentView
     {
+        private StackLayout altreAzioniSlide;
+        private FlexLayout btnCercaInAltroCUP;
+        private FlexLayout btnChiamaCUP;
+        private StackLayout btnCloseSlide;
+        private FlexLayout btnInviaRichiestaContattoCUP;
+        private FlexLayout btnNotSuitableOption;
+        private FlexLayout CercaAltroCUPMainBtn;
+        private StackLayout ceRicettaContainer;
+        private FlexLayout ChiamaCUPMainBtn;
+        private CustomLabel lblAccettazioneDiretta;
+        private CustomLabel lblClose;
+        private CustomLabel lblCUP;
+        private CustomLabel lblprenotazionediretta;
+        private CustomLabel lblULSS;
+        private StackLayout mainLayout;
+        private ContentView STVisitaMedicaAccettazioneDiretta;
+        private StackLayout STVisitaMedicaPrenotabile;
+
 
         public ContattaCUP()
         {

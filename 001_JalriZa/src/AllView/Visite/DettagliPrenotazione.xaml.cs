@@ -13,7 +13,7 @@ using Xamarin.Forms.Xaml;
 
 namespace JalriZa.AllView.Visite
 {
-    [XamlCompilation(options: XamlCompilationOptions.Compile)]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DettagliPrenotazione : ContentView
     {
         PrescrizioneVisita prescrizioneVisita;

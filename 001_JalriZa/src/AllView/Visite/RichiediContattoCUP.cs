@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using JalriZa.Masterdetail;
-using JalriZa.Services;
 using JalriZa.State;
 using JalriZa.ViewModels;
 using Xamarin.Forms;
@@ -12,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace JalriZa.AllView.Visite
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RichiediContattoCUP : ContentView
     {
         string cf;
@@ -125,7 +123,7 @@ namespace JalriZa.AllView.Visite
         /// <summary>
         /// The history entry is pushed before the body is replaced by the summary.
         /// </summary>
-        public async Task Continue(object sender, EventArgs e)
+        public async void Continue(object sender, EventArgs e)
         {
             await HelpManager.playEffect(false);
             HistoryManager.Push();
@@ -137,7 +135,7 @@ namespace JalriZa.AllView.Visite
         /// The current CUP, toggle states, notes and the RVE27 flag are handed over. These are the
         /// values the constructor takes, so the form can be rebuilt with them.
         /// </summary>
-        async Task ContactAnotherCup(object sender, EventArgs e)
+        async void ContactAnotherCup(object sender, EventArgs e)
         {
             await HelpManager.playEffect(false);
             ((App)Application.Current).menuView.BodyAreaContentView.Content = new ContattaAltroCup(visitaViewModel, cup, TB_Email.IsChecked, TB_Cellulare.IsChecked, Note.Text, callRVE27Again);

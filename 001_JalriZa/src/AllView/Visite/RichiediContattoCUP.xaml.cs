@@ -10,6 +10,24 @@ namespace JalriZa.AllView.Visite
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RichiediContattoCUP : ContentView
 	{
+        private CustomButton btnContinua;
+        private CustomButton btnSelectCup;
+        private CustomLabel lblCellulare;
+        private CustomLabel lblCellulareToggle;
+        private CustomLabel lblCUP;
+        private CustomLabel lblCupImpostato;
+        private CustomLabel lblDatiContatto;
+        private CustomLabel lblEmail;
+        private CustomLabel lblEmailToggle;
+        private CustomLabel lblMetodoContatto;
+        private CustomLabel lblNoteCUP;
+        private CustomEditor Note;
+        private StackLayout radioContainerCellulare;
+        private StackLayout radioContainerEmail;
+        private ToggleButton TB_Cellulare;
+        private ToggleButton TB_Email;
+        private CustomLabel UlssName;
+
         /// <summary>
         /// Costruttore
         /// </summary>

@@ -126,12 +126,12 @@ public partial class RichiediContattoCUPRiepilogo : ContentView
 		AutomationProperties.SetName(btnConferma, "Conferma");
 	}
 
-	public async Task Modifica_Clicked(object sender, EventArgs e)
+	public async void Modifica_Clicked(object sender, EventArgs e)
 	{
 		// Set before navigating back so the view records that it was left through the edit button
 		// rather than the system back action.
 		backFromModifica = true;
-		await HelpManager.playEffect(backFromApp: false);
+		await HelpManager.playEffect(false);
 		((MasterPage)((App)Application.Current).MainPage).SendBackButtonPressed();
 	}
 
@@ -140,11 +140,11 @@ public partial class RichiediContattoCUPRiepilogo : ContentView
 		_ = backFromModifica;
 	}
 
-	public async Task Conferma_Clicked(object sender, EventArgs e)
+	public async void Conferma_Clicked(object sender, EventArgs e)
 	{
 		// Counted before the send, so a failed request still moves toward the rating prompt.
 		SetRatingTrigger();
-		await HelpManager.playEffect(backFromApp: false);
+		await HelpManager.playEffect(false);
 		((App)Application.Current).menuView.LoadingOverlay.IsVisible = true;
 		// Email is sent only when emailChecked is set; every other case, including neither box
 		// ticked, falls back to Phone.
@@ -168,7 +168,7 @@ public partial class RichiediContattoCUPRiepilogo : ContentView
 			{
 				RitornaVisiteEdEsami();
 				return false;
-			}, "Conferma", "Ok", hidePopup: false, isVisible: true, isScrollEnable: false, null, isAccessible: false, btnLeftAccessibility: false, btnRightAccessibility: true);
+			}, "Conferma", "Ok");
 			object LeftButtonPressed()
 			{
 				RitornaVisiteEdEsami();
@@ -177,7 +177,7 @@ public partial class RichiediContattoCUPRiepilogo : ContentView
 		}
 		else
 		{
-			((App)Application.Current).menuView.PopUpSingle(HelpManager.GetContentViewFromKey("Ops, si è verificato un errore!\nTi invitiamo a riprovare più tardi.", TextAlignment.Start), null, null, "Attenzione", "Ok", hidePopup: false, isVisible: true, isScrollEnable: false, null, isAccessible: false, btnLeftAccessibility: false, btnRightAccessibility: true);
+			((App)Application.Current).menuView.PopUpSingle(HelpManager.GetContentViewFromKey("Ops, si è verificato un errore!\nTi invitiamo a riprovare più tardi.", TextAlignment.Start), null, null, "Attenzione", "Ok");
 		}
 	}
 

@@ -60,7 +60,7 @@ namespace JalriZa.AllView.Visite {
             ((Button)btnConferma).Text = "Conferma";
         }
 
-        public async System.Threading.Tasks.Task Cambia_Clicked(object sender, EventArgs e) {
+        public async void Cambia_Clicked(object sender, EventArgs e) {
             // The flag is set before navigating back so it already holds while the back navigation
             // runs.
             backFromModifica = true;
@@ -72,7 +72,7 @@ namespace JalriZa.AllView.Visite {
         /// Any exception from the popup or the booking call is swallowed here. The loading overlay
         /// below is then hidden on every path, including when the user cancels.
         /// </summary>
-        public async System.Threading.Tasks.Task Conferma_Clicked(object sender, EventArgs e) {
+        public async void Conferma_Clicked(object sender, EventArgs e) {
             try {
                 await Masterdetail.HelpManager.playEffect(false);
                 ContentView msg = Masterdetail.HelpManager.GetContentViewFromKey("L’operazione che stai per compiere è definitiva. Confermi di voler continuar" +

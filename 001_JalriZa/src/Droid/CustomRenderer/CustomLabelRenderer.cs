@@ -4,7 +4,6 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Java.Util.Functions;
 using JalriZa.Droid.CustomRenderer;
 using System;
 using System.Linq;

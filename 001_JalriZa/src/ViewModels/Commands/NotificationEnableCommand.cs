@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using JalriZa.AllView.Onboarding;
 using JalriZa.Backend.Notification;
+using NotificationException = JalriZa.Backend.Notification.NotificationException;
 using Xamarin.Forms;
 
 namespace JalriZa.ViewModels.Commands
