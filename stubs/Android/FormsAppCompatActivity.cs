@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android: FormsAppCompatActivity. LoadApplication makes the
 // app Application.Current; the activity's lifecycle drives the Forms app as Xamarin.Forms does:
 // created then started sends Start, paused then stopped sends Sleep, stopped then restarted sends
-// Resume; the back key goes to the app's page first.
+// Resume; the back key goes to the app's page first. A page set as MainPage appears, as the
+// platform's renderer makes it do, and the page it replaces disappears.
 using ABundle = Android.OS.Bundle;
 
 namespace Xamarin.Forms.Platform.Android
@@ -17,6 +18,15 @@ namespace Xamarin.Forms.Platform.Android
         {
             this.application = application ?? throw new System.ArgumentNullException(nameof(application));
             Application.Current = application;
+            application.PropertyChanging += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage)) ((IPageController)application.MainPage)?.SendDisappearing();
+            };
+            application.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage)) ((IPageController)application.MainPage)?.SendAppearing();
+            };
+            ((IPageController)application.MainPage)?.SendAppearing();
         }
 
         protected override void OnCreate(ABundle savedInstanceState)

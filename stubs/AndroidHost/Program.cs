@@ -1,0 +1,212 @@
+// The device stand-in: it does Android's part in running the app and no more. It creates the
+// application and the launcher activity, gives them the screen metrics and a data folder, runs
+// the lifecycle as Android would, keeps a main-thread loop, prints the visible page as text and
+// takes the user's commands from standard input (see Help below).
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Runtime;
+using JalriZa.Droid;
+using Xam.Plugin.WebView.Abstractions;
+using Xamarin.Forms;
+using Application = Xamarin.Forms.Application;
+
+namespace AndroidHost
+{
+    public sealed class Device
+    {
+        const string Help = "commands: screen | tap <text or name> | type <name or placeholder> <text> | back | link <text> | sleep | resume | push <title> <body> | intent <uri> | wait [ms] | quit";
+
+        public readonly MainLoop Loop = new MainLoop();
+        public MainActivity Activity { get; private set; }
+        readonly HttpClient http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        readonly Dictionary<Element, string> loadedUrl = new Dictionary<Element, string>();
+
+        public static int Main(string[] args)
+        {
+            for (int i = 0; i + 1 < args.Length; i++)
+                if (args[i] == "--data") Environment.SetEnvironmentVariable("JALRIZA_DATA_DIR", args[i + 1]);
+            var device = new Device();
+            device.Start();
+            Console.Write(Screen.Print());
+            var lines = new BlockingCollection<string>();
+            new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+            while (!lines.IsCompleted)
+            {
+                device.Loop.RunUntilIdle(400);
+                if (!lines.TryTake(out var line, 50)) continue;
+                if (!device.Execute(line)) return 0;
+            }
+            device.Loop.RunUntilIdle(400);
+            return 0;
+        }
+
+        /// <summary>Creates the application and the launcher activity and brings it to the front.</summary>
+        public void Start()
+        {
+            SynchronizationContext.SetSynchronizationContext(Loop);
+            Loop.Post(_ =>
+            {
+                new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
+                Activity = new MainActivity { Intent = new Intent("android.intent.action.MAIN").AddCategory("android.intent.category.LAUNCHER") };
+                Activity.PerformCreate(null);
+                Activity.PerformStart();
+                Activity.PerformResume();
+            }, null);
+            Loop.RunUntilIdle(500);
+        }
+
+        /// <summary>Runs one command line; false on quit.</summary>
+        public bool Execute(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return true;
+            var cmd = line.Split(' ')[0].ToLowerInvariant();
+            var arg = line.Length > cmd.Length ? line.Substring(cmd.Length).Trim() : "";
+            Console.WriteLine("> " + line);
+            try
+            {
+                switch (cmd)
+                {
+                    case "screen": LoadWebPages(); Console.Write(Screen.Print()); break;
+                    case "tap": Tap(arg); break;
+                    case "type": Type(arg); break;
+                    case "back": Activity.OnBackPressed(); break;
+                    case "link": LoadWebPages(); Link(arg); break;
+                    case "sleep": Activity.PerformPause(); Activity.PerformStop(); break;
+                    case "resume": Activity.PerformRestart(); Activity.PerformStart(); Activity.PerformResume(); break;
+                    case "push": Push(arg); break;
+                    case "intent": Activity.PerformNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse(arg))); break;
+                    case "wait": Loop.RunFor(int.TryParse(arg, out var ms) ? ms : 1000); break;
+                    case "quit": return false;
+                    default: Console.WriteLine(Help); break;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("[device] " + cmd + " failed: " + e.Message);
+            }
+            Loop.RunUntilIdle(400);
+            return true;
+        }
+
+        void Tap(string what)
+        {
+            var item = Screen.Find(what) ?? throw new Exception("nothing on screen matches \"" + what + "\"");
+            var target = Screen.Tappable(item.Element);
+            if (target == null && item.List != null)
+            {
+                ((IListViewController)item.List).NotifyRowTapped(item.Row, null);
+                return;
+            }
+            switch (target)
+            {
+                case null: throw new Exception("\"" + what + "\" does not react to a tap");
+                case Button b: ((IButtonController)b).SendClicked(); break;
+                case Switch s: s.IsToggled = !s.IsToggled; break;
+                case CheckBox c: c.IsChecked = !c.IsChecked; break;
+                case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                    foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) g.SendTapped(v);
+                    break;
+                default:
+                    target.GetType().GetProperty("IsChecked")?.SetValue(target, !(bool)target.GetType().GetProperty("IsChecked").GetValue(target));
+                    break;
+            }
+        }
+
+        void Type(string arg)
+        {
+            var items = Screen.Visible().Where(i => i.Element is InputView || i.Element.GetType().Name == "CustomAutoComplete").ToList();
+            var item = items.Where(i => i.Name != null && arg.StartsWith(i.Name + " ", StringComparison.OrdinalIgnoreCase)).OrderByDescending(i => i.Name.Length).FirstOrDefault()
+                ?? items.Where(i => i.Element is Entry en && !string.IsNullOrEmpty(en.Placeholder) && arg.StartsWith(en.Placeholder + " ", StringComparison.OrdinalIgnoreCase)).FirstOrDefault()
+                ?? throw new Exception("no field matches \"" + arg + "\"");
+            string key = item.Name != null && arg.StartsWith(item.Name + " ", StringComparison.OrdinalIgnoreCase) ? item.Name : ((Entry)item.Element).Placeholder;
+            string text = arg.Substring(key.Length).Trim();
+            var field = item.Element is InputView iv ? iv : (InputView)item.Element.GetType().GetField("_entText").GetValue(item.Element);
+            field.Text = text;
+            if (field is Entry e) e.SendCompleted();
+        }
+
+        void Push(string arg)
+        {
+            var parts = arg.Split(' ', 2);
+            var data = new Dictionary<string, string> { { "title", parts[0] }, { "body", parts.Length > 1 ? parts[1] : "" } };
+            new FirebaseMessagingServiceSKZ().OnMessageReceived(new Firebase.Messaging.RemoteMessage("device", data, parts.Length > 1 ? parts[1] : parts[0]));
+        }
+
+        /// <summary>Fetches the page each visible web view shows from a URL, as its browser would.</summary>
+        void LoadWebPages()
+        {
+            foreach (var item in Screen.Visible())
+            {
+                string url = item.Element is WebView w && w.Source is UrlWebViewSource u ? u.Url
+                    : item.Element is FormsWebView f ? f.CurrentUrl : null;
+                if (url == null || (loadedUrl.TryGetValue(item.Element, out var done) && done == url)) continue;
+                loadedUrl[item.Element] = url;
+                Screen.WebPages[item.Element] = Fetch(item.Element, url);
+            }
+        }
+
+        /// <summary>GETs the page; a redirect is one more navigation of the view, as in a browser.</summary>
+        string Fetch(Element view, string url)
+        {
+            if (!url.StartsWith("http")) return null;
+            try
+            {
+                var response = http.GetAsync(url).GetAwaiter().GetResult();
+                var location = response.Headers.Location;
+                if ((int)response.StatusCode / 100 == 3 && location != null)
+                {
+                    Navigate(view, new Uri(new Uri(url), location).ToString());
+                    return null;
+                }
+                return response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            }
+            catch (Exception e)
+            {
+                return "<p>" + e.Message + "</p>";
+            }
+        }
+
+        void Link(string text)
+        {
+            foreach (var item in Screen.Visible())
+            {
+                string html = item.Element is WebView w && w.Source is HtmlWebViewSource h ? h.Html : Screen.WebPages.GetValueOrDefault(item.Element);
+                var link = Screen.Links(html).FirstOrDefault(l => string.Equals(l.Text, text, StringComparison.OrdinalIgnoreCase));
+                if (link.Href == null) link = Screen.Links(html).FirstOrDefault(l => l.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+                if (link.Href == null) continue;
+                string baseUrl = loadedUrl.GetValueOrDefault(item.Element) ?? "file:///android_asset/";
+                Navigate(item.Element, link.Href.StartsWith("##") ? baseUrl + link.Href : new Uri(new Uri(baseUrl), link.Href).ToString());
+                return;
+            }
+            throw new Exception("no link \"" + text + "\" on screen");
+        }
+
+        /// <summary>A navigation of the view to url: its events are raised and, unless cancelled, the page is loaded.</summary>
+        void Navigate(Element view, string url)
+        {
+            Console.WriteLine("[device] navigate: " + url);
+            if (view is FormsWebView f)
+            {
+                if (!f.Navigate(url)) return;
+                loadedUrl[f] = url;
+                Screen.WebPages[f] = Fetch(f, url);
+                return;
+            }
+            var w = (WebView)view;
+            var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, w.Source, url);
+            ((IWebViewController)w).SendNavigating(args);
+            if (args.Cancel) return;
+            w.Source = new UrlWebViewSource { Url = url };
+            loadedUrl[w] = url;
+            Screen.WebPages[w] = Fetch(w, url);
+            ((IWebViewController)w).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, w.Source, url, WebNavigationResult.Success));
+        }
+    }
+}

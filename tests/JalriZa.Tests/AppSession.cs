@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using AndroidHost;
+using PerpetualEngine.Storage;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JalriZa.Tests
+{
+    /// <summary>
+    /// Starts the app the way the device does, on a data folder of the test's own, and runs its
+    /// commands; the screen is read as the device prints it.
+    /// </summary>
+    public sealed class AppSession : IDisposable
+    {
+        public readonly string Folder;
+        public Device Device { get; private set; }
+
+        public AppSession(string folder = null)
+        {
+            Folder = folder ?? Path.Combine(Path.GetTempPath(), "jalriza-app-" + Guid.NewGuid().ToString("N"));
+            SimpleStorage.Folder = Folder;
+        }
+
+        public AppSession Start()
+        {
+            Device = new Device();
+            Device.Start();
+            return this;
+        }
+
+        public string Screen => AndroidHost.Screen.Print();
+
+        public AppSession Do(params string[] commands)
+        {
+            foreach (var command in commands) Device.Execute(command);
+            return this;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+        }
+    }
+}
