@@ -654,12 +654,9 @@ $@"
                 resourceStream.CopyTo(ms);
                 certificate = new X509Certificate2(ms.ToArray());
                 // The tax code is encoded as ASCII, so any non-ASCII character becomes '?'.
-                // Encrypt with false selects PKCS#1 v1.5 padding, so the ciphertext differs on
-                // every call.
+                // PKCS#1 v1.5 padding, so the ciphertext differs on every call.
                 byte[] plainText = Encoding.ASCII.GetBytes(cf);
-                System.Security.Cryptography.RSACryptoServiceProvider rsaprovider = certificate.PublicKey.Key as System.Security.Cryptography.RSACryptoServiceProvider;
-
-                byte[] encryptedData = rsaprovider.Encrypt(plainText, false);
+                byte[] encryptedData = certificate.GetRSAPublicKey().Encrypt(plainText, System.Security.Cryptography.RSAEncryptionPadding.Pkcs1);
                 // Base64 characters that are special in a URL are percent-encoded by hand so the
                 // value can go directly into the query string.
                 CFCriptato = Convert.ToBase64String(encryptedData).Replace("=", "%3D").Replace("+", "%2B").Replace("/", "%2F");

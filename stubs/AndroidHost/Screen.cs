@@ -70,6 +70,7 @@ namespace AndroidHost
         static void Walk(Element e, int depth, List<Item> items, Dictionary<Element, string> names, ListView list, int row)
         {
             if (e is VisualElement ve && !ve.IsVisible) return;
+            if (e is View v && v.Parent is RelativeLayout rl && OffScreen(v, rl)) return;
             names.TryGetValue(e, out var name);
             string text = TextOf(e);
             if (text != null || name != null)
@@ -87,6 +88,15 @@ namespace AndroidHost
                 return;
             }
             foreach (var c in Children(e)) Walk(c, depth + 1, items, names, list, row);
+        }
+
+        /// <summary>A view that its relative layout places left of the screen, like a closed side menu.</summary>
+        static bool OffScreen(View v, RelativeLayout parent)
+        {
+            var x = RelativeLayout.GetXConstraint(v);
+            var compute = typeof(Constraint).GetMethod("Compute", BindingFlags.Instance | BindingFlags.NonPublic);
+            try { return x != null && (double)compute.Invoke(x, new object[] { parent }) < 0; }
+            catch (TargetInvocationException) { return false; }
         }
 
         /// <summary>The cell the list would show for the item, built from its template.</summary>

@@ -19,6 +19,7 @@ namespace JalriZa.AllView
         private CustomLabel lblSegnalazioni;
         private CustomSeparator sepSegnalazioni;
         private StackLayout stkScopri;
+        private StackLayout stkCredenziali;
         private StackLayout stkVers;
         private CustomLabel versione;
         /// <summary>
@@ -113,6 +114,7 @@ namespace JalriZa.AllView
             AddTap(stkCie, stkCie_Tap);
             AddTap(stkSegnalazioni, stkSegnalazioni_Tap);
             AddTap(stkScopri, openFaq);
+            AddTap(stkCredenziali, (s, e) => Xamarin.Forms.Application.Current.MainPage = new ScegliLogin());
             AddTap(stkVers, versione_Tap);
         }
 
@@ -298,6 +300,10 @@ namespace JalriZa.AllView
             };
             sepSegnalazioni.SetValue(CustomSeparator.SeparatorStyleProperty, "dotted");
             footerLayout.Children.Add(sepSegnalazioni);
+
+            CustomLabel lblCredenziali;
+            stkCredenziali = CreateLinkRow("K", "Accedi con le credenziali", "Accedi con le credenziali pulsante", out lblCredenziali);
+            footerLayout.Children.Add(stkCredenziali);
 
             CustomLabel lblScopri;
             stkScopri = CreateLinkRow("K", "Domande frequenti", "Domande frequenti pulsante", out lblScopri);

@@ -124,15 +124,15 @@ namespace JalriZa.AllView
                 // Login error
                 else
                 {
-                    if (resp != null && resp["content"].First["codiceEsito"] != null)
+                    if (resp != null && resp["codiceEsito"] != null)
                     {
-                        string value = resp["content"].First["codiceEsito"].Value<string>();
+                        string value = resp["codiceEsito"].Value<string>();
                         if (value != null)
                         {
                             switch (value)
                             {
                                 case "ERR_00056":
-                                    await SwitchMainPage.Switch(new PasswordScadutaPage(resp["content"].First["otl"].Value<string>()));
+                                    await SwitchMainPage.Switch(new PasswordScadutaPage(resp["otl"].Value<string>()));
                                     break;
                                 case "ERR_00064":
                                     await ShowAlert("Attenzione", helps["ProvatoTroppePassword"]);

@@ -7,14 +7,27 @@ namespace JalriZa.AllView
     public partial class ScegliLogin : ContentPage
     {
         /// <summary>
-        /// Code-behind only loads the XAML; the two login buttons have no click handlers wired
-        /// here.
+        /// The two buttons open the login with the app's credentials and the SPID sign-in.
         /// </summary>
         public ScegliLogin()
         {
             // Compiled XAML creates the named controls btnAccediSanita, btnAccendiSpid and
             // versione.
             InitializeComponent();
+            versione.Text = $"vers. {StaticVariables.VERSIONE}";
+            btnAccediSanita.Clicked += (s, e) => Application.Current.MainPage = new SanitaLogin();
+            btnAccendiSpid.Clicked += (s, e) =>
+            {
+                Services.AuthService authService = IocContainer.GetSingleton<Services.AuthService>();
+                authService.SetProvider(Services.AuthService.ProviderType.Spid);
+                authService.BeginAuth();
+            };
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            Application.Current.MainPage = new Login();
+            return true;
         }
     }
 }

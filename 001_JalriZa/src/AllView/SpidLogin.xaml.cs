@@ -39,7 +39,7 @@ namespace JalriZa.AllView {
 			// Clears any stored session before Authenticate so the view always starts a fresh
 			// sign-in instead of resuming an earlier user's session.
 			sessionManager.DeleteSession();
-			authenticationView.Authenticate();
+			authenticationView.Authenticate(AppState.FromCie ? "cie" : "spid");
 			attchEvents();         
         }
 
@@ -68,8 +68,8 @@ namespace JalriZa.AllView {
 		{
 			AuthenticationClient.ClientKey = "YOUR_CLIENT_KEY";
 			AuthenticationClient.ClientSecret = "YOUR_CLIENT_SECRET";
-			AuthenticationClient.AuthenticationEndpoint = "https://identity.example";
-			AuthenticationClient.CallbackUrl = "https://identity.example/authentication/success";
+			AuthenticationClient.AuthenticationEndpoint = StaticVariables.SERVER;
+			AuthenticationClient.CallbackUrl = StaticVariables.SERVER + "/authentication/success";
 		}
 
 		private static void SetSSLChainVerificatioError()
