@@ -25,6 +25,7 @@ namespace JalriZa.Tests
 
         public AppSession Start()
         {
+            TestServer.WaitReady();
             Device = new Device();
             Device.Start();
             return this;

@@ -4,6 +4,7 @@ using Android.Webkit;
 using System;
 using Android.Support.V4.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(JalriZa.Droid.CustomRenderers.DocumentViewer_Droid))]
 namespace JalriZa.Droid.CustomRenderers
 {
     public class DocumentViewer_Droid :PCL.Dependency.IDocumentViewer

@@ -10,6 +10,7 @@ using AndroidApplication = Android.App.Application;
 using Uri = Android.Net.Uri;
 using JalriZa.Utility;
 
+[assembly: Dependency(typeof(JalriZa.Droid.Dependency.DroidKeyboardHelper))]
 namespace JalriZa.Droid.Dependency
 {
     public class DroidKeyboardHelper : IKeyboardHelper
