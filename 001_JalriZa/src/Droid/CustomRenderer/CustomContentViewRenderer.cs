@@ -5,6 +5,7 @@ using JalriZa.PCL;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalriZa.PCL.CustomContentView), typeof(JalriZa.Droid.CustomRenderer.CustomContentViewRenderer))]
 namespace JalriZa.Droid.CustomRenderer
 {
     /// <summary>

@@ -11,6 +11,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalriZa.PCL.CustomEditor), typeof(JalriZa.Droid.CustomRenderer.CustomEditorRenderer))]
 namespace JalriZa.Droid.CustomRenderer
 {
     /// <summary>

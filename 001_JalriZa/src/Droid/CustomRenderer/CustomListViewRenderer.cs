@@ -4,6 +4,7 @@ using Android.Views;
 using JalriZa.PCL;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(JalriZa.PCL.CustomListView), typeof(JalriZa.Droid.CustomRenderer.CustomListViewRenderer))]
 namespace JalriZa.Droid.CustomRenderer
 {
     /// <summary>

@@ -5,6 +5,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalriZa.PCL.CustomProgressBar), typeof(JalriZa.Droid.CustomRenderer.CustomProgressBarRenderer))]
 namespace JalriZa.Droid.CustomRenderer
 {
     class CustomProgressBarRenderer : ProgressBarRenderer

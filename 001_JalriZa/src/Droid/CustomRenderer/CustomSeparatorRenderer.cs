@@ -6,6 +6,7 @@ using JalriZa.PCL;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalriZa.PCL.CustomSeparator), typeof(JalriZa.Droid.CustomRenderer.CustomSeparatorRenderer))]
 namespace JalriZa.Droid.CustomRenderer
 {
     /// <summary>
