@@ -1,5 +1,7 @@
 using System.Reflection;
 using JalriZa;
+using JalriZa.AllView;
+using Xamarin.Forms;
 using Xunit;
 
 namespace JalriZa.Tests
@@ -28,6 +30,37 @@ namespace JalriZa.Tests
                 {
                     Assert.Contains("== Login ==", again.Screen);
                 }
+            }
+        }
+
+        [Fact]
+        public void HistoryManagerReturnsToThePushedViewsAndForgetsThemOnClear()
+        {
+            using (var session = new AppSession())
+            {
+                Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
+                session.Start().Do("wait 500", "tap Accedi con le credenziali", "tap accedi con Sanit",
+                    "type Codice fiscale RSSMRA80A01H501U", "type Password Password1!", "wait 2000", "tap Procedi", "wait 300", "tap Conferma", "wait 2000");
+                var body = ((App)Application.Current).menuView.BodyAreaContentView;
+                HistoryManager.Clear();
+
+                body.Content = new TerminiEPrivacy(1);
+                HistoryManager.Push();
+                body.Content = new TerminiEPrivacy(0);
+                HistoryManager.Push();
+                body.Content = new ContentView();
+                HistoryManager.Push(); // a view without a configuration is not kept
+
+                HistoryManager.Pop();
+                Assert.Equal("0", ((TerminiEPrivacy)body.Content).GetConfiguration()[0]);
+                HistoryManager.Pop();
+                Assert.Equal("1", ((TerminiEPrivacy)body.Content).GetConfiguration()[0]);
+                Assert.False(HistoryManager.HasElements());
+
+                HistoryManager.Push();
+                Assert.True(HistoryManager.HasElements());
+                HistoryManager.Clear();
+                Assert.False(HistoryManager.HasElements());
             }
         }
 
