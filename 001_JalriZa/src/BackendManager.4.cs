@@ -493,7 +493,7 @@ namespace JalriZa
                         Prescrizione prescrizione = new Prescrizione();
                         // If the prescription is not yet in the list, it is fetched so that a
                         // later state change has something to apply to.
-                        if (await RecuperaDocumento(prescrizione, farmaciErogati, stato, StaticVariables.DOC_XML + ricetta, user))
+                        if (await RecuperaDocumento(prescrizione, farmaciErogati, stato, StaticVariables.DOC_XML + numeroricetta, user))
                         {
                             prescrizioni.Add(prescrizione);
                         }

@@ -91,8 +91,8 @@ public static partial class Api
         {
             lock (s.Lock)
             {
+                if (!id.Contains('-')) id = "rx-" + id; // a bare NRE names its prescription
                 var dash = id.IndexOf('-');
-                if (dash < 0) return Error(404, "unknown document " + id);
                 string kind = id[..dash], rest = id[(dash + 1)..];
                 if (kind == "consent")
                 {
