@@ -149,6 +149,9 @@ namespace AndroidHost
                 if (url == null || (loadedUrl.TryGetValue(item.Element, out var done) && done == url)) continue;
                 loadedUrl[item.Element] = url;
                 Screen.WebPages[item.Element] = Fetch(item.Element, url);
+                // The first page of a WebView ends as every load does, with Navigated (Android's OnPageFinished).
+                if (item.Element is WebView wv && loadedUrl[wv] == url)
+                    ((IWebViewController)wv).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, wv.Source, url, WebNavigationResult.Success));
             }
         }
 
@@ -163,7 +166,7 @@ namespace AndroidHost
                 if ((int)response.StatusCode / 100 == 3 && location != null)
                 {
                     Navigate(view, new Uri(new Uri(url), location).ToString());
-                    return null;
+                    return Screen.WebPages.GetValueOrDefault(view);
                 }
                 return response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             }

@@ -103,7 +103,17 @@ namespace HealthServer
                     return entry == null ? Error(404, "no demo version for " + os) : Json(new JObject { ["os"] = entry["os"], ["versione"] = entry["versione"] });
                 }
             });
-            app.MapGet("/segnalazioni", () => { lock (s.Lock) return Json(new JArray(s.Data.Notices.Where(n => (bool?)n["visibile"] != false))); });
+            // Links of the notices to this server's pages ("/page##Title") are given with its address.
+            app.MapGet("/segnalazioni", (HttpRequest r) =>
+            {
+                lock (s.Lock)
+                    return Json(new JArray(s.Data.Notices.Where(n => (bool?)n["visibile"] != false).Select(n =>
+                    {
+                        var notice = (JObject)n.DeepClone();
+                        notice["Testo"] = ((string)notice["Testo"])?.Replace("href=\"/", "href=\"" + Base(r) + "/");
+                        return notice;
+                    })));
+            });
             app.MapGet("/faq", () => { lock (s.Lock) return Json(s.Data.Faq); });
 
             app.MapGet("/rve1a", (HttpRequest r) =>

@@ -517,6 +517,12 @@ namespace JalriZa.AllView
         /// <param name="e"></param>
         private void stkCie_Tap(Object sender, EventArgs e)
         {
+            // The CieID app needs Android 6.0 (API 23): older devices get the page that explains it.
+            if ((int)Android.OS.Build.VERSION.SdkInt < 23)
+            {
+                Xamarin.Forms.Application.Current.MainPage = new CieNonCompatibile();
+                return;
+            }
             try
             {
                 // The provider must be set before BeginAuth, because the same singleton serves

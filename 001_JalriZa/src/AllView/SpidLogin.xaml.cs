@@ -56,6 +56,29 @@ namespace JalriZa.AllView {
 			App.Current.MainPage = new Login();
 		}
 
+        protected override void OnAppearing()
+        {
+			base.OnAppearing();
+			// A sign-in finished outside the web view (the CIE app, a deep link) comes back through
+			// MainActivity, which sends its URL here to end the flow of this page.
+			MessagingCenter.Subscribe<Utility.AutenticationCallback>(this, "ExternalAuthenticationCallback", async (callback) =>
+			{
+				if (String.IsNullOrEmpty(callback.Value))
+				{
+					await DisplayAlert("Attenzione", callback.ErrorMessage ?? helps["ErroreAutenticazioneSpid"], "ok");
+					App.Current.MainPage = new Login();
+					return;
+				}
+				await authenticationView.ManageCallback(callback.Value);
+			});
+        }
+
+        protected override void OnDisappearing()
+        {
+			base.OnDisappearing();
+			MessagingCenter.Unsubscribe<Utility.AutenticationCallback>(this, "ExternalAuthenticationCallback");
+        }
+
         protected override bool OnBackButtonPressed()
         {
 			App.Current.MainPage = new Login();
