@@ -50,6 +50,7 @@ namespace AndroidHost
         public void Start()
         {
             SynchronizationContext.SetSynchronizationContext(Loop);
+            ShowDialogs();
             Loop.Post(_ =>
             {
                 new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
@@ -76,7 +77,11 @@ namespace AndroidHost
                     case "screen": LoadWebPages(); Console.Write(Screen.Print()); break;
                     case "tap": Tap(arg); break;
                     case "type": Type(arg); break;
-                    case "back": Activity.OnBackPressed(); break;
+                    case "back":
+                        var top = Screen.Dialogs.LastOrDefault();
+                        if (top == null) Activity.OnBackPressed();
+                        else AnswerDialog((top as Xamarin.Forms.Internals.AlertArguments)?.Cancel ?? (top as Xamarin.Forms.Internals.ActionSheetArguments)?.Cancel ?? "");
+                        break;
                     case "link": LoadWebPages(); Link(arg); break;
                     case "sleep": Activity.PerformPause(); Activity.PerformStop(); break;
                     case "resume": Activity.PerformRestart(); Activity.PerformStart(); Activity.PerformResume(); break;
@@ -95,8 +100,34 @@ namespace AndroidHost
             return true;
         }
 
+        static bool dialogsShown;
+
+        /// <summary>Alerts and action sheets the pages open are shown on the screen until answered.</summary>
+        static void ShowDialogs()
+        {
+            if (dialogsShown) return;
+            dialogsShown = true;
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(typeof(Device), Page.AlertSignalName, (page, a) => Screen.Dialogs.Add(a));
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.ActionSheetArguments>(typeof(Device), Page.ActionSheetSignalName, (page, a) => Screen.Dialogs.Add(a));
+        }
+
+        /// <summary>A tap on a button of the open dialog answers it.</summary>
+        static bool AnswerDialog(string what)
+        {
+            var dialog = Screen.Dialogs.LastOrDefault();
+            bool Is(string button) => button != null && string.Equals(button, what, StringComparison.OrdinalIgnoreCase);
+            if (dialog is Xamarin.Forms.Internals.AlertArguments a && (Is(a.Accept) || Is(a.Cancel)))
+                a.SetResult(Is(a.Accept));
+            else if (dialog is Xamarin.Forms.Internals.ActionSheetArguments sheet && (sheet.Buttons.Any(Is) || Is(sheet.Cancel) || Is(sheet.Destruction)))
+                sheet.SetResult(sheet.Buttons.FirstOrDefault(Is) ?? (Is(sheet.Destruction) ? sheet.Destruction : sheet.Cancel));
+            else return false;
+            Screen.Dialogs.Remove(dialog);
+            return true;
+        }
+
         void Tap(string what)
         {
+            if (AnswerDialog(what)) return;
             var item = Screen.Find(what) ?? throw new Exception("nothing on screen matches \"" + what + "\"");
             var target = Screen.Tappable(item.Element);
             if (target == null && item.List != null)

@@ -29,6 +29,9 @@ namespace AndroidHost
         /// <summary>The pages or views the HTML of a web view came from, by web view.</summary>
         public static readonly Dictionary<Element, string> WebPages = new Dictionary<Element, string>();
 
+        /// <summary>The alerts and action sheets the app has open, the newest last.</summary>
+        public static readonly List<object> Dialogs = new List<object>();
+
         public static List<Item> Visible()
         {
             var items = new List<Item>();
@@ -158,6 +161,15 @@ namespace AndroidHost
                 sb.Append(new string(' ', Math.Min(item.Depth, 20)))
                   .Append(tappable && !(item.Element is Button) ? "* " : "  ")
                   .AppendLine(item.Text.Replace("\n", " / "));
+            }
+            foreach (var dialog in Dialogs)
+            {
+                if (dialog is Xamarin.Forms.Internals.AlertArguments a)
+                    sb.AppendLine("== alert: " + a.Title + " ==").AppendLine("  " + a.Message)
+                      .AppendLine("  [" + a.Accept + "]" + (a.Cancel != null ? " [" + a.Cancel + "]" : ""));
+                else if (dialog is Xamarin.Forms.Internals.ActionSheetArguments sheet)
+                    sb.AppendLine("== choice: " + sheet.Title + " ==")
+                      .AppendLine("  " + string.Join(" ", sheet.Buttons.Concat(new[] { sheet.Destruction, sheet.Cancel }).Where(b => b != null).Select(b => "[" + b + "]")));
             }
             return sb.ToString();
         }
