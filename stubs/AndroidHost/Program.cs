@@ -20,7 +20,7 @@ namespace AndroidHost
 {
     public sealed class Device
     {
-        const string Help = "commands: screen | tap <text or name> | type <name or placeholder> <text> | back | link <text> | sleep | resume | push <title> <body> | intent <uri> | wait [ms] | quit";
+        const string Help = "commands: screen | tap <text or name> | type <name or placeholder> <text> | back | link <text> | sleep | resume | push <title> <body> | token | intent <uri> | wait [ms] | quit";
 
         public readonly MainLoop Loop = new MainLoop();
         public MainActivity Activity { get; private set; }
@@ -81,6 +81,7 @@ namespace AndroidHost
                     case "sleep": Activity.PerformPause(); Activity.PerformStop(); break;
                     case "resume": Activity.PerformRestart(); Activity.PerformStart(); Activity.PerformResume(); break;
                     case "push": Push(arg); break;
+                    case "token": Firebase.Iid.FirebaseInstanceId.Instance.DeleteInstanceId(); new FirebaseRegistrationService().OnTokenRefresh(); break;
                     case "intent": Activity.PerformNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse(arg))); break;
                     case "wait": Loop.RunFor(int.TryParse(arg, out var ms) ? ms : 1000); break;
                     case "quit": return false;
