@@ -150,6 +150,9 @@ namespace AndroidHost
                 if (url == null || (loadedUrl.TryGetValue(item.Element, out var done) && done == url)) continue;
                 loadedUrl[item.Element] = url;
                 Screen.WebPages[item.Element] = Fetch(item.Element, url);
+                // The page finished loading (unless a redirect navigated on): Android's web view tells the app.
+                if (item.Element is WebView loaded && loadedUrl[loaded] == url)
+                    ((IWebViewController)loaded).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, loaded.Source, url, WebNavigationResult.Success));
             }
         }
 
