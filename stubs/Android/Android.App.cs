@@ -51,7 +51,8 @@ namespace Android.App
 
         Application() { current = this; }
 
-        public Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { current = this; }
+        /// <summary>The app's own application object: its process starts with no activity started.</summary>
+        public Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { current = this; Activity.NewProcess(); }
 
         /// <summary>The application's context: the last Application created (a plain one if none was).</summary>
         public static Context Context => current ?? new Application();
@@ -96,6 +97,8 @@ namespace Android.App
 
         /// <summary>True while some activity is started (visible), which makes the process a foreground one.</summary>
         internal static bool AnyStarted => Volatile.Read(ref started) > 0;
+
+        internal static void NewProcess() => Volatile.Write(ref started, 0);
 
         /// <summary>The intent that started the activity; the device sets it before PerformCreate.</summary>
         public Intent Intent { get; set; }

@@ -40,6 +40,8 @@ namespace Xamarin.Forms
         {
             Context = activity;
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices(activity, SynchronizationContext.Current);
+            // Animations tick on this main thread: a ticker made for an earlier start is dropped.
+            Ticker.SetDefault(null);
             Device.Info = new Platform.Android.AndroidDeviceInfo(activity.Resources.DisplayMetrics);
             Device.SetIdiom(TargetIdiom.Phone);
             if (registered) return;
