@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using JalriZa;
@@ -22,6 +23,19 @@ namespace JalriZa.Tests
                 Assert.Contains("Informativa sulla privacy Testo dell'informativa", session.Screen);
                 session.Do("tap ☰", "tap CREDITI", "wait 300");
                 Assert.Contains("applicazione che permette l'accesso al Fascicolo Sanitario", session.Screen);
+            }
+        }
+
+        [Fact]
+        public void ContactDataAndPasswordPagesOpenSignedInAsTheUser()
+        {
+            using (var session = NotificationTests.AtHome(false))
+            {
+                session.Do("tap ☰", "tap Profilo", "tap DatiContatto", "wait 300", "screen");
+                Assert.Contains("value=\"mario.rossi@example.org\"", AndroidHost.Screen.WebPages.Values.Last());
+                session.Do("tap ☰", "tap Profilo", "tap CambioPassword", "wait 300", "screen");
+                Assert.Contains("Utente " + Cf, session.Screen);
+                Assert.Contains("Nuova password", session.Screen);
             }
         }
 
