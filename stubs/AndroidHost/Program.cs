@@ -49,6 +49,10 @@ namespace AndroidHost
         /// <summary>Creates the application and the launcher activity and brings it to the front.</summary>
         public void Start()
         {
+            // Android gives the app its own files folder as the documents folder (SpecialFolder.MyDocuments).
+            var files = System.IO.Path.GetFullPath(System.IO.Path.Combine(PerpetualEngine.Storage.SimpleStorage.Folder, "files"));
+            System.IO.Directory.CreateDirectory(files);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
             SynchronizationContext.SetSynchronizationContext(Loop);
             Loop.Post(_ =>
             {
