@@ -50,7 +50,7 @@ namespace JalriZa
                 uri += "&tel=" + tel;
                 HttpResponseMessage response = await client.GetAsync(uri);
 
-                return response.IsSuccessStatusCode;
+                return response.IsSuccessStatusCode && await SetConsensi(email, tel);
             }
             catch (Exception e)
             {

@@ -204,7 +204,7 @@ namespace JalriZa.AllView
 			{
 				if (!AppState.Tutelati.Contains(cfTutelato))
 				{
-					Store.DeleteSavedData(cfTutelato);
+					Store.DeleteSavedData(cfTutelato + cf);
 				}
 			}
 
