@@ -40,6 +40,8 @@ namespace Xamarin.Forms
         {
             Context = activity;
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices(activity, SynchronizationContext.Current);
+            // Xamarin.Forms keeps its animation ticker once made: each start gets one on its own main thread.
+            Ticker.SetDefault(null);
             Device.Info = new Platform.Android.AndroidDeviceInfo(activity.Resources.DisplayMetrics);
             Device.SetIdiom(TargetIdiom.Phone);
             if (registered) return;

@@ -20,7 +20,7 @@ namespace AndroidHost
 {
     public sealed class Device
     {
-        const string Help = "commands: screen | tap <text or name> | type <name or placeholder> <text> | back | link <text> | sleep | resume | push <title> <body> | intent <uri> | wait [ms] | quit";
+        const string Help = "commands: screen | tap <text or name> | type <name or placeholder> <text> | back | pull | link <text> | sleep | resume | push <title> <body> | intent <uri> | wait [ms] | quit";
 
         public readonly MainLoop Loop = new MainLoop();
         public MainActivity Activity { get; private set; }
@@ -81,6 +81,7 @@ namespace AndroidHost
                     case "tap": Tap(arg); break;
                     case "type": Type(arg); break;
                     case "back": Activity.OnBackPressed(); break;
+                    case "pull": (Screen.Visible().Select(i => i.Element).OfType<Refractored.XamForms.PullToRefresh.PullToRefreshLayout>().FirstOrDefault() ?? throw new Exception("nothing on screen to pull")).Pull(); break;
                     case "link": LoadWebPages(); Link(arg); break;
                     case "sleep": Activity.PerformPause(); Activity.PerformStop(); break;
                     case "resume": Activity.PerformRestart(); Activity.PerformStart(); Activity.PerformResume(); break;
