@@ -20,7 +20,7 @@ namespace AndroidHost
 {
     public sealed class Device
     {
-        const string Help = "commands: screen | tap <text or name> | type <name or placeholder> <text> | back | link <text> | sleep | resume | push <title> <body> | token | intent <uri> | wait [ms] | quit";
+        const string Help = "commands: screen | tap <text or name> | type <name or placeholder> <text> | back | pull | link <text> | sleep | resume | push <title> <body> | token | intent <uri> | wait [ms] | quit";
 
         public readonly MainLoop Loop = new MainLoop();
         public MainActivity Activity { get; private set; }
@@ -49,6 +49,10 @@ namespace AndroidHost
         /// <summary>Creates the application and the launcher activity and brings it to the front.</summary>
         public void Start()
         {
+            // Android gives the app its own files folder as the documents folder (SpecialFolder.MyDocuments).
+            var files = System.IO.Path.GetFullPath(System.IO.Path.Combine(PerpetualEngine.Storage.SimpleStorage.Folder, "files"));
+            System.IO.Directory.CreateDirectory(files);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
             SynchronizationContext.SetSynchronizationContext(Loop);
             ShowDialogs();
             Loop.Post(_ =>
@@ -82,6 +86,7 @@ namespace AndroidHost
                         if (top == null) Activity.OnBackPressed();
                         else AnswerDialog((top as Xamarin.Forms.Internals.AlertArguments)?.Cancel ?? (top as Xamarin.Forms.Internals.ActionSheetArguments)?.Cancel ?? "");
                         break;
+                    case "pull": (Screen.Visible().Select(i => i.Element).OfType<Refractored.XamForms.PullToRefresh.PullToRefreshLayout>().FirstOrDefault() ?? throw new Exception("nothing on screen to pull")).Pull(); break;
                     case "link": LoadWebPages(); Link(arg); break;
                     case "sleep": Activity.PerformPause(); Activity.PerformStop(); break;
                     case "resume": Activity.PerformRestart(); Activity.PerformStart(); Activity.PerformResume(); break;
