@@ -359,6 +359,7 @@ namespace JalriZa
                     { }
                     // Name and phone are overwritten from the search on every call.
                     persona.Telefono = phoneNumb ?? string.Empty;
+                    Store.SetEncrypted("medicoTelefono", persona.Telefono, username);
                     // Email and mobile are filled from the patient record only when they are
                     // empty, so values already saved are kept.
                     if (String.IsNullOrEmpty(persona.Email))

@@ -20,7 +20,7 @@ namespace AndroidHost
 {
     public sealed class Device
     {
-        const string Help = "commands: screen | tap <text or name> | type <name or placeholder> <text> | back | link <text> | sleep | resume | push <title> <body> | intent <uri> | wait [ms] | quit";
+        const string Help = "commands: screen | tap <text or name> | type <name or placeholder> <text> (type rating <n>: a rating bar) | back | link <text> | sleep | resume | push <title> <body> | intent <uri> | wait [ms] | quit";
 
         public readonly MainLoop Loop = new MainLoop();
         public MainActivity Activity { get; private set; }
@@ -71,6 +71,7 @@ namespace AndroidHost
             Console.WriteLine("> " + line);
             try
             {
+                Keyboard();
                 switch (cmd)
                 {
                     case "screen": LoadWebPages(); Console.Write(Screen.Print()); break;
@@ -121,6 +122,13 @@ namespace AndroidHost
 
         void Type(string arg)
         {
+            // A touch on a star of a rating bar sets its rating, as its renderer does.
+            var bar = Screen.Visible().FirstOrDefault(i => i.Element.GetType().Name == "RatingBar")?.Element;
+            if (bar != null && arg.StartsWith("rating ", StringComparison.OrdinalIgnoreCase))
+            {
+                bar.GetType().GetProperty("Rating").SetValue(bar, float.Parse(arg.Substring(7), System.Globalization.CultureInfo.InvariantCulture));
+                return;
+            }
             var items = Screen.Visible().Where(i => i.Element is InputView || i.Element.GetType().Name == "CustomAutoComplete").ToList();
             var item = items.Where(i => i.Name != null && arg.StartsWith(i.Name + " ", StringComparison.OrdinalIgnoreCase)).OrderByDescending(i => i.Name.Length).FirstOrDefault()
                 ?? items.Where(i => i.Element is Entry en && !string.IsNullOrEmpty(en.Placeholder) && arg.StartsWith(en.Placeholder + " ", StringComparison.OrdinalIgnoreCase)).FirstOrDefault()
@@ -128,9 +136,23 @@ namespace AndroidHost
             string key = item.Name != null && arg.StartsWith(item.Name + " ", StringComparison.OrdinalIgnoreCase) ? item.Name : ((Entry)item.Element).Placeholder;
             string text = arg.Substring(key.Length).Trim();
             var field = item.Element is InputView iv ? iv : (InputView)item.Element.GetType().GetField("_entText").GetValue(item.Element);
+            Focus(field, true);
             field.Text = text;
-            if (field is Entry e) e.SendCompleted();
+            if (field is Entry e) { e.SendCompleted(); Focus(e, false); }
         }
+
+        readonly HashSet<VisualElement> keyboardFields = new HashSet<VisualElement>();
+
+        /// <summary>The keyboard takes the focus requests of the fields on screen (Focus(), Unfocus()), as their renderers do.</summary>
+        void Keyboard()
+        {
+            foreach (var item in Screen.Visible())
+                if (item.Element is InputView field && keyboardFields.Add(field))
+                    ((IVisualElementController)field).FocusChangeRequested += (s, a) => { Focus((VisualElement)s, a.Focus); a.Result = true; };
+        }
+
+        /// <summary>A field gains or loses the focus: typing focuses it, and Done (the Completed of an entry) clears it.</summary>
+        static void Focus(VisualElement field, bool focused) => ((IVisualElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 
         void Push(string arg)
         {

@@ -125,6 +125,7 @@ namespace AndroidHost
                 case WebView w: return WebText(w, w.Source is HtmlWebViewSource h ? h.Html : WebPages.GetValueOrDefault(w));
                 default:
                     if (e.GetType().Name == "FormsWebView") return WebText(e, WebPages.GetValueOrDefault(e));
+                    if (e.GetType().Name == "RatingBar") return "{rating " + e.GetType().GetProperty("Rating").GetValue(e) + " of " + e.GetType().GetProperty("NumberOfSteps").GetValue(e) + "}";
                     return null;
             }
         }

@@ -271,7 +271,7 @@ namespace JalriZa.AllView
                 }
                 else
                 {
-                    SalvaContatto("telefono", id);
+                    InvioTapped(id, v);
                 }
             }
             else
@@ -282,7 +282,7 @@ namespace JalriZa.AllView
                 }
                 else
                 {
-                    SalvaContatto("e-mail", id);
+                    InvioTapped(id, v);
                 }
             }
         }

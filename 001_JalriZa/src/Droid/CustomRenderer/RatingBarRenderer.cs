@@ -12,6 +12,8 @@ using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 using RatingBar = JalriZa.PCL.RatingBar;
 
+[assembly: ExportRenderer(typeof(JalriZa.PCL.RatingBar), typeof(RatingBarRenderer))]
+
 namespace JalriZa.Droid.CustomRenderer
 {
     /// <summary>
