@@ -359,7 +359,6 @@ namespace JalriZa
                     { }
                     // Name and phone are overwritten from the search on every call.
                     persona.Telefono = phoneNumb ?? string.Empty;
-                    Store.SetEncrypted("medicoTelefono", persona.Telefono, username);
                     // Email and mobile are filled from the patient record only when they are
                     // empty, so values already saved are kept.
                     if (String.IsNullOrEmpty(persona.Email))
@@ -370,6 +369,7 @@ namespace JalriZa
                     {
                         persona.Cellulare = Store.GetEncrypted("medicoCellulare", username);
                     }
+                    Store.SetEncrypted("medicoTelefono", persona.Cellulare, username);
                     Store.SetEncrypted("medicoContatti", JsonConvert.SerializeObject(persona), AppState.LoginCF + Store.GetEncrypted("medicoCRM", AppState.CurrentCF));
 
                     return true;

@@ -40,6 +40,8 @@ namespace Xamarin.Forms
         {
             Context = activity;
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices(activity, SynchronizationContext.Current);
+            // A new main thread (another start in the same process) gets its own animation ticker.
+            Xamarin.Forms.Internals.Ticker.SetDefault(null);
             Device.Info = new Platform.Android.AndroidDeviceInfo(activity.Resources.DisplayMetrics);
             Device.SetIdiom(TargetIdiom.Phone);
             if (registered) return;
