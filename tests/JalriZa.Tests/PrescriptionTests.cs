@@ -86,7 +86,7 @@ namespace JalriZa.Tests
         }
 
         [Fact]
-        public void PrescriptionDetailShowsDrugsExemptionDiagnosisAndDaysLeft()
+        public void PrescriptionDetailShowsDrugsExemptionDaysLeftAndBarcodes()
         {
             using (var session = Home(Giulia, "Password5!"))
             {
@@ -101,16 +101,9 @@ namespace JalriZa.Tests
                 Assert.Contains("In questa ricetta hai 2 farmaci", screen);
                 Assert.Contains("ATORVASTATINA 20MG 30 UNITA' USO ORALE", screen);
                 Assert.Contains("SALBUTAMOLO 100MCG SPRAY", screen);
-            }
-        }
 
-        [Fact]
-        public void BarcodesShowTheFiscalCodeAndTheTwoPartsOfTheNre()
-        {
-            using (var session = Home(Giulia, "Password5!"))
-            {
-                session.Do("tap Vedi ricette", "wait 1000", "tap Vedi dettagli", "wait 1000", "tap barcodeDetail", "wait 500");
-                var screen = session.Screen;
+                session.Do("tap barcodeDetail", "wait 500");
+                screen = session.Screen;
                 Assert.Contains("CODICI RICETTA", screen);
                 Assert.Contains("*" + Giulia + "*", screen);
                 Assert.Contains("*050A0*", screen);
