@@ -369,6 +369,7 @@ namespace JalriZa
                     {
                         persona.Cellulare = Store.GetEncrypted("medicoCellulare", username);
                     }
+                    Store.SetEncrypted("medicoTelefono", persona.Cellulare, username);
                     Store.SetEncrypted("medicoContatti", JsonConvert.SerializeObject(persona), AppState.LoginCF + Store.GetEncrypted("medicoCRM", AppState.CurrentCF));
 
                     return true;
