@@ -101,7 +101,8 @@ namespace AndroidHost
             var target = Screen.Tappable(item.Element);
             if (target == null && item.List != null)
             {
-                ((IListViewController)item.List).NotifyRowTapped(item.Row, null);
+                if (item.Group >= 0) ((IListViewController)item.List).NotifyRowTapped(item.Group, item.Row, null);
+                else ((IListViewController)item.List).NotifyRowTapped(item.Row, null);
                 return;
             }
             switch (target)

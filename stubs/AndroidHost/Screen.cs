@@ -21,6 +21,7 @@ namespace AndroidHost
         public string Name;
         public ListView List;
         public int Row = -1;
+        public int Group = -1;
         public int Depth;
     }
 
@@ -75,6 +76,26 @@ namespace AndroidHost
             string text = TextOf(e);
             if (text != null || name != null)
                 items.Add(new Item { Element = e, Text = text, Name = name, List = list, Row = row, Depth = depth });
+            if (e is ListView gl && gl.IsGroupingEnabled)
+            {
+                int g = 0;
+                foreach (var group in (gl.ItemsSource as IEnumerable) ?? new object[0])
+                {
+                    var header = CreateCell(gl, group, gl.GroupHeaderTemplate);
+                    if (header is ViewCell hc && hc.View != null) Walk(hc.View, depth + 1, items, Names(hc.View), null, -1);
+                    int j = 0;
+                    foreach (var data in (group as IEnumerable) ?? new object[0])
+                    {
+                        var cell = CreateCell(gl, data);
+                        if (cell is ViewCell vc && vc.View != null) Walk(vc.View, depth + 2, items, Names(vc.View), gl, j);
+                        else items.Add(new Item { Element = gl, Text = (cell as TextCell)?.Text ?? data?.ToString(), List = gl, Row = j, Depth = depth + 2 });
+                        items.Where(x => x.List == gl && x.Group < 0).ToList().ForEach(x => x.Group = g);
+                        j++;
+                    }
+                    g++;
+                }
+                return;
+            }
             if (e is ListView lv)
             {
                 int i = 0;
@@ -100,9 +121,9 @@ namespace AndroidHost
         }
 
         /// <summary>The cell the list would show for the item, built from its template.</summary>
-        public static Cell CreateCell(ListView lv, object data)
+        public static Cell CreateCell(ListView lv, object data, DataTemplate template = null)
         {
-            var template = lv.ItemTemplate;
+            template = template ?? lv.ItemTemplate;
             if (template is DataTemplateSelector selector) template = selector.SelectTemplate(data, lv);
             var cell = template?.CreateContent() as Cell ?? new TextCell { Text = data?.ToString() };
             cell.BindingContext = data;

@@ -118,7 +118,7 @@ namespace JalriZa.AllView.Visite
 
                 if (selectedCup != null)
                 {
-                    selectedCup.Selezionato = (sender as PCL.ToggleButton).IsChecked;
+                    selectedCup.Selezionato = true;
                 }
 
                 // Saving stays enabled only with exactly one selected item; zero or several leaves
@@ -241,12 +241,12 @@ namespace JalriZa.AllView.Visite
             await HelpManager.playEffect(true);
             // This local copy shadows the saved code field; it holds only the tapped item's code.
             var cupCode = ((CUP)e.Item).Codice;
-            ((CUP)e.Item).Selezionato = !((CUP)e.Item).Selezionato;
-            // The tapped item's selection is flipped, then the matching button in the visible
-            // cells is toggled to follow it.
+            // The matching button in the cells of the groups is toggled; its binding flips the
+            // tapped item's selection and its Clicked runs Cup_Clicked.
             if (e.GetType() != typeof(PCL.ToggleButton))
             {
-                foreach (var cell in ((ListView)sender).TemplatedItems)
+                ITemplatedItemsList<Cell> templatedItems = ((ListView)sender).TemplatedItems;
+                foreach (var cell in Enumerable.Range(0, templatedItems.Count).SelectMany(g => templatedItems.GetGroup(g)))
                 {
                     // This cast chain follows the item template: cell view, then padding view,
                     // then bordered view, then the flex layout whose first child is the button.
