@@ -195,14 +195,19 @@ namespace AndroidHost
             return null;
         }
 
-        /// <summary>Finds by field name, then by exact text, then by text that contains the words.</summary>
+        /// <summary>Finds by field name, then by exact text, then by text that contains the words;
+        /// "text #n" takes the n-th of the items that match the same way.</summary>
         public static Item Find(string what)
         {
             var items = Visible();
+            int n = 1;
+            var nth = Regex.Match(what, "^(.*\\S)\\s+#(\\d+)$");
+            if (nth.Success) { what = nth.Groups[1].Value; n = int.Parse(nth.Groups[2].Value); }
             string Clean(string s) => s?.Trim('[', ']', '<', '>').Trim();
-            return items.FirstOrDefault(i => string.Equals(i.Name, what, StringComparison.OrdinalIgnoreCase))
-                ?? items.FirstOrDefault(i => string.Equals(Clean(i.Text), what, StringComparison.OrdinalIgnoreCase))
-                ?? items.FirstOrDefault(i => i.Text != null && i.Text.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0);
+            var byName = items.Where(i => string.Equals(i.Name, what, StringComparison.OrdinalIgnoreCase)).ToList();
+            var byText = items.Where(i => string.Equals(Clean(i.Text), what, StringComparison.OrdinalIgnoreCase)).ToList();
+            var byWords = items.Where(i => i.Text != null && i.Text.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            return (byName.Any() ? byName : byText.Any() ? byText : byWords).ElementAtOrDefault(n - 1);
         }
     }
 }

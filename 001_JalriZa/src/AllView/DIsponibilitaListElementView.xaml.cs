@@ -32,9 +32,6 @@ namespace JalriZa.AllView
         }
 
 
-        /// <summary>
-        /// Returns Task, so the XAML Clicked handler cannot await it.
-        /// </summary>
         public async void Prenota_Clicked(System.Object sender, System.EventArgs e)
         {
             // The sound is awaited before the body content is swapped, so the effect starts while

@@ -245,7 +245,7 @@ namespace JalriZa.AllView.Visite
                 }
             }
 
-            if (response == StaticVariables.RispostaPrenotazione.NONE)
+            if (response == StaticVariables.RispostaPrenotazione.Disponibilita)
             {
                 if (listaPrenotazioni != null)
                 {

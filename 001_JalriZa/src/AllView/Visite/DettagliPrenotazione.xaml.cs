@@ -147,6 +147,13 @@ namespace JalriZa.AllView.Visite
                 await EsportaPrenotazione();
             };
             GestureManager.AddGesture(esportaPromemoriaBtn, esportaPromemoriaBtnRecognizer);
+
+            TapGestureRecognizer cancellaPrenotazioneBtnRecognizer = new TapGestureRecognizer();
+            cancellaPrenotazioneBtnRecognizer.Tapped += async (s, e) =>
+            {
+                await CancellaPrenotazione_Clicked(s, e);
+            };
+            GestureManager.AddGesture(cancellaPrenotazioneBtnSlide, cancellaPrenotazioneBtnRecognizer);
         }
 
         /// <summary>
