@@ -37,6 +37,8 @@ namespace JalriZa.AllView.Visite
             InitializeComponent();
             this.chiamaCupVM = new ChiamaCupVM();
 
+            this.cf = AppState.CurrentCF;
+
             Dictionary<string, string> helpText = HelpManager.GetHeaderDict();
             Dictionary<string, string> messages = HelpManager.GetHelpDict();
 
@@ -236,8 +238,8 @@ namespace JalriZa.AllView.Visite
 
                 if (this.selectedCup != null)
                 {
-                    this.selectedCup.Selezionato = btn.IsChecked;
-                    this.selectedCup.SelezionatoChiamata = btn.IsChecked;
+                    this.selectedCup.Selezionato = true;
+                    this.selectedCup.SelezionatoChiamata = true;
                 }
 
                 // The call button is enabled only when exactly one centre is selected. After the
