@@ -18,7 +18,7 @@ namespace JalriZa.Tests
         const string CF = "RSSMRA80A01H501U";
 
         /// <summary>Logs in with Belluno already chosen as CUP and opens "Visite ed esami".</summary>
-        static AppSession AtVisite(bool cupChosen = true)
+        internal static AppSession AtVisite(bool cupChosen = true)
         {
             var session = new AppSession();
             // A new app process starts without the contact data of an earlier one.
@@ -35,7 +35,7 @@ namespace JalriZa.Tests
         }
 
         /// <summary>The patient's appointments for the prescription, as the services hold them.</summary>
-        static JArray Appointments(string nre)
+        internal static JArray Appointments(string nre)
         {
             using (var http = new HttpClient())
             {
@@ -46,7 +46,7 @@ namespace JalriZa.Tests
         }
 
         /// <summary>Cancels what a test left booked or waiting for the prescription (RVE29).</summary>
-        static void CancelAll(string nre)
+        internal static void CancelAll(string nre)
         {
             using (var http = new HttpClient())
             {
