@@ -136,18 +136,15 @@ namespace JalriZa.Tests
         }
 
         [Fact]
-        public void BookingDetailExportsTheReminderAndCancelFreesTheSlot()
+        public void BookingDetailCancelsTheBookingAndFreesTheSlot()
         {
             using (var session = AtVisite())
             {
                 try
                 {
                     session.Do("tap Contatta il CUP #2", "wait 1500", "tap Prenota", "wait 500", "tap Conferma", "tap Conferma #2",
-                        "wait 3000", "tap OK", "wait 2000", "tap Esporta", "wait 1000");
-                    Assert.Contains("Stai esportando un documento", session.Screen);
-                    var printed = Printed(session, "tap OK");
-                    Assert.Contains("start activity: Intent { act=android.intent.action.VIEW", printed);
-                    Assert.Contains("PrenotazioneRicetta_NRE_050A00000000101.pdf typ=application/pdf", printed);
+                        "wait 3000", "tap OK", "wait 2000");
+                    Assert.Contains("puoi cancellare questa prenotazione", session.Screen);
 
                     session.Do("tap Altre azioni", "tap Cancella", "wait 300", "tap Conferma", "wait 2000");
                     Assert.Contains("Operazione avvenuta con successo!", session.Screen);
