@@ -21,6 +21,7 @@ namespace AndroidHost
         public string Name;
         public ListView List;
         public int Row = -1;
+        public int Group = -1;
         public int Depth;
     }
 
@@ -78,6 +79,26 @@ namespace AndroidHost
             string text = TextOf(e);
             if (text != null || name != null)
                 items.Add(new Item { Element = e, Text = text, Name = name, List = list, Row = row, Depth = depth });
+            if (e is ListView gl && gl.IsGroupingEnabled)
+            {
+                int g = 0;
+                foreach (var group in (gl.ItemsSource as IEnumerable) ?? new object[0])
+                {
+                    var header = CreateCell(gl, group, gl.GroupHeaderTemplate);
+                    if (header is ViewCell hc && hc.View != null) Walk(hc.View, depth + 1, items, Names(hc.View), null, -1);
+                    int j = 0;
+                    foreach (var data in (group as IEnumerable) ?? new object[0])
+                    {
+                        var cell = CreateCell(gl, data);
+                        if (cell is ViewCell vc && vc.View != null) Walk(vc.View, depth + 2, items, Names(vc.View), gl, j);
+                        else items.Add(new Item { Element = gl, Text = (cell as TextCell)?.Text ?? data?.ToString(), List = gl, Row = j, Depth = depth + 2 });
+                        items.Where(x => x.List == gl && x.Group < 0).ToList().ForEach(x => x.Group = g);
+                        j++;
+                    }
+                    g++;
+                }
+                return;
+            }
             if (e is ListView lv)
             {
                 int i = 0;
@@ -103,9 +124,9 @@ namespace AndroidHost
         }
 
         /// <summary>The cell the list would show for the item, built from its template.</summary>
-        public static Cell CreateCell(ListView lv, object data)
+        public static Cell CreateCell(ListView lv, object data, DataTemplate template = null)
         {
-            var template = lv.ItemTemplate;
+            template = template ?? lv.ItemTemplate;
             if (template is DataTemplateSelector selector) template = selector.SelectTemplate(data, lv);
             var cell = template?.CreateContent() as Cell ?? new TextCell { Text = data?.ToString() };
             cell.BindingContext = data;
@@ -187,14 +208,19 @@ namespace AndroidHost
             return null;
         }
 
-        /// <summary>Finds by field name, then by exact text, then by text that contains the words.</summary>
+        /// <summary>Finds by field name, then by exact text, then by text that contains the words;
+        /// "text #n" takes the n-th of the items that match the same way.</summary>
         public static Item Find(string what)
         {
             var items = Visible();
+            int n = 1;
+            var nth = Regex.Match(what, "^(.*\\S)\\s+#(\\d+)$");
+            if (nth.Success) { what = nth.Groups[1].Value; n = int.Parse(nth.Groups[2].Value); }
             string Clean(string s) => s?.Trim('[', ']', '<', '>').Trim();
-            return items.FirstOrDefault(i => string.Equals(i.Name, what, StringComparison.OrdinalIgnoreCase))
-                ?? items.FirstOrDefault(i => string.Equals(Clean(i.Text), what, StringComparison.OrdinalIgnoreCase))
-                ?? items.FirstOrDefault(i => i.Text != null && i.Text.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0);
+            var byName = items.Where(i => string.Equals(i.Name, what, StringComparison.OrdinalIgnoreCase)).ToList();
+            var byText = items.Where(i => string.Equals(Clean(i.Text), what, StringComparison.OrdinalIgnoreCase)).ToList();
+            var byWords = items.Where(i => i.Text != null && i.Text.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            return (byName.Any() ? byName : byText.Any() ? byText : byWords).ElementAtOrDefault(n - 1);
         }
     }
 }
