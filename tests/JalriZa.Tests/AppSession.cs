@@ -33,6 +33,22 @@ namespace JalriZa.Tests
 
         public string Screen => AndroidHost.Screen.Print();
 
+        /// <summary>A new session on the login page, the terms already accepted.</summary>
+        public static AppSession AtLogin()
+        {
+            var session = new AppSession();
+            JalriZa.Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
+            return session.Start().Do("wait 500");
+        }
+
+        /// <summary>A new session logged in with the credentials, through the onboarding to the home.</summary>
+        public static AppSession LoggedIn(string cf, string password)
+        {
+            return AtLogin().Do("tap Accedi con le credenziali", "tap accedi con Sanit",
+                "type Codice fiscale " + cf, "type Password " + password, "wait 2000",
+                "tap Procedi", "wait 300", "tap Conferma", "wait 2000");
+        }
+
         public AppSession Do(params string[] commands)
         {
             foreach (var command in commands) Device.Execute(command);

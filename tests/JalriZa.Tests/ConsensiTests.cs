@@ -14,15 +14,6 @@ namespace JalriZa.Tests
         const string Laura = "BNCLRA75M41F205X", Luca = "BNCLCU15C10F205W", Francesca = "NREFNC90D45H501Q";
         static readonly HttpClient http = new HttpClient();
 
-        static AppSession LoggedIn(string cf, string password)
-        {
-            var session = new AppSession();
-            Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
-            return session.Start().Do("wait 500", "tap Accedi con le credenziali", "tap accedi con Sanit",
-                "type Codice fiscale " + cf, "type Password " + password, "wait 2000",
-                "tap Procedi", "wait 300", "tap Conferma", "wait 2000");
-        }
-
         /// <summary>A service token of the account, as the services give it at login.</summary>
         static string Token(string cf, string password)
         {
@@ -54,7 +45,7 @@ namespace JalriZa.Tests
             var token = Token(Laura, "Password2!");
             try
             {
-                using (var session = LoggedIn(Laura, "Password2!"))
+                using (var session = AppSession.LoggedIn(Laura, "Password2!"))
                 {
                     session.Do("tap closePopUp", "tap ☰", "tap IL MIO PROFILO", "tap GESTIONE CONSENSI", "wait 500");
                     Assert.Contains("Laura Bianchi: stato dei consensi", session.Screen);
@@ -74,7 +65,7 @@ namespace JalriZa.Tests
             var token = Token(Francesca, "Password4!");
             try
             {
-                using (var session = LoggedIn(Francesca, "Password4!"))
+                using (var session = AppSession.LoggedIn(Francesca, "Password4!"))
                 {
                     Assert.Contains("Attenzione: il servizio non è attivo", session.Screen);
                     session.Do("tap OK", "tap Gestisci i consensi", "tap continua", "wait 500", "link Ho letto tutta",
@@ -98,7 +89,7 @@ namespace JalriZa.Tests
             var token = Token(Laura, "Password2!");
             try
             {
-                using (var session = LoggedIn(Laura, "Password2!"))
+                using (var session = AppSession.LoggedIn(Laura, "Password2!"))
                 {
                     session.Do("tap closePopUp", "tap ☰", "tap PROFILI COLLEGATI", "wait 500", "tap Luca Bianchi", "wait 2000");
                     Assert.True(Store.ContainsKey("prescrizioni", Luca));

@@ -6,17 +6,10 @@ namespace JalriZa.Tests
 {
     public class LoginTests
     {
-        static AppSession AtLogin()
-        {
-            var session = new AppSession();
-            Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
-            return session.Start().Do("wait 500");
-        }
-
         [Fact]
         public void CredentialsLoginGoesThroughOnboardingToTheHomeScreen()
         {
-            using (var session = AtLogin())
+            using (var session = AppSession.AtLogin())
             {
                 session.Do("tap Accedi con le credenziali", "tap accedi con Sanit",
                     "type Codice fiscale RSSMRA80A01H501U", "type Password Password1!", "wait 2000");
@@ -35,7 +28,7 @@ namespace JalriZa.Tests
         [Fact]
         public void WrongPasswordIsRefusedWithTheServicesMessage()
         {
-            using (var session = AtLogin())
+            using (var session = AppSession.AtLogin())
             {
                 session.Do("tap Accedi con le credenziali", "tap accedi con Sanit",
                     "type Codice fiscale RSSMRA80A01H501U", "type Password Sbagliata1!", "wait 2000");

@@ -19,11 +19,7 @@ namespace JalriZa.Tests
 
         static AppSession Home(string cf, string password)
         {
-            var session = new AppSession();
-            Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
-            return session.Start().Do("wait 500", "tap Accedi con le credenziali", "tap accedi con Sanit",
-                "type Codice fiscale " + cf, "type Password " + password, "wait 2000",
-                "tap Procedi", "wait 300", "tap Conferma", "wait 2000", "tap closePopUp");
+            return AppSession.LoggedIn(cf, password).Do("tap closePopUp");
         }
 
         /// <summary>What the device prints (dialer, SMS, e-mail, browser) while the commands run.</summary>

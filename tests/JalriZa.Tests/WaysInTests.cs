@@ -13,13 +13,6 @@ namespace JalriZa.Tests
     /// <summary>The ways in before the home screen: update check, notices, FAQ, password pages, SPID, CIE.</summary>
     public class WaysInTests
     {
-        static AppSession AtLogin()
-        {
-            var session = new AppSession();
-            Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
-            return session.Start().Do("wait 500");
-        }
-
         [Fact]
         public void AnOptionalUpdateIsOfferedThreeTimesThenItIsMandatoryAndOpensTheStore()
         {
@@ -53,7 +46,7 @@ namespace JalriZa.Tests
         [Fact]
         public void NoticesAreListedAndTheirLinkOpensTheServersPageInTheApp()
         {
-            using (var session = AtLogin())
+            using (var session = AppSession.AtLogin())
             {
                 session.Do("tap Hai 2 nuove segnalazioni", "screen");
                 Assert.Contains("== ListaSegnalazioniPage ==", session.Screen);
@@ -72,7 +65,7 @@ namespace JalriZa.Tests
         [Fact]
         public void FaqAreListedFromTheService()
         {
-            using (var session = AtLogin())
+            using (var session = AppSession.AtLogin())
             {
                 session.Do("tap Domande frequenti", "wait 500");
                 Assert.Contains("== FaqPage ==", session.Screen);
@@ -83,7 +76,7 @@ namespace JalriZa.Tests
         [Fact]
         public void ForgottenPasswordShowsTheResetPageAndBackLeadsToTheLogin()
         {
-            using (var session = AtLogin())
+            using (var session = AppSession.AtLogin())
             {
                 session.Do("tap Accedi con le credenziali", "tap accedi con Sanit", "tap Hai dimenticato la password?", "screen");
                 Assert.Contains("== RecuperaPasswordPage ==", session.Screen);
@@ -96,7 +89,7 @@ namespace JalriZa.Tests
         [Fact]
         public void ExpiredPasswordOpensTheRenewalPageOfItsOneTimeLink()
         {
-            using (var session = AtLogin())
+            using (var session = AppSession.AtLogin())
             {
                 session.Do("tap Accedi con le credenziali", "tap accedi con Sanit",
                     "type Codice fiscale GLLGPP60B02L736K", "type Password Vecchia1!", "wait 1500", "screen");
@@ -111,7 +104,7 @@ namespace JalriZa.Tests
         [InlineData("RSSMRA80A01H501UX")]
         public void SanitaLoginRefusesAFiscalCodeThatIsNot16Long(string cf)
         {
-            using (var session = AtLogin())
+            using (var session = AppSession.AtLogin())
             {
                 AppState.Token = null;
                 session.Do("tap Accedi con le credenziali", "tap accedi con Sanit", "type Codice fiscale " + cf, "type Password Password1!", "wait 500");
@@ -124,7 +117,7 @@ namespace JalriZa.Tests
         [Fact]
         public void SpidSignInReachesTheHomeWithTheFiscalCodeOfTheProfile()
         {
-            using (var session = AtLogin())
+            using (var session = AppSession.AtLogin())
             {
                 session.Do("tap Entra con SPID", "link Laura Bianchi", "wait 3000");
                 Assert.Contains("== Benvenuto ==", session.Screen);
@@ -137,7 +130,7 @@ namespace JalriZa.Tests
         [Fact]
         public void CieSignInEndsWithTheDeepLinkTheCieAppSendsBack()
         {
-            using (var session = AtLogin())
+            using (var session = AppSession.AtLogin())
             {
                 Android.OS.Build.VERSION.SdkInt = (Android.OS.BuildVersionCodes)22;
                 try { session.Do("tap Entra con CIE"); }
