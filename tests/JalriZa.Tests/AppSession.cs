@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using JalriZa.State;
 using AndroidHost;
 using PerpetualEngine.Storage;
 using Xunit;
@@ -26,6 +28,9 @@ namespace JalriZa.Tests
         public AppSession Start()
         {
             TestServer.WaitReady();
+            // Each start of the device is a new process of the app: its session state begins anew.
+            var state = typeof(AppState).GetField("state", BindingFlags.Instance | BindingFlags.NonPublic);
+            state.SetValue(AppState.Instance, state.GetValue(Activator.CreateInstance(typeof(AppState), true)));
             Device = new Device();
             Device.Start();
             return this;
