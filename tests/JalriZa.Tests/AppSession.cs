@@ -54,6 +54,17 @@ namespace JalriZa.Tests
                 "tap Procedi", "wait 300", "tap Conferma", "wait 2000");
         }
 
+        /// <summary>What the device prints (dialer, SMS, e-mail, browser, started activities) while the commands run.</summary>
+        public string Printed(params string[] commands)
+        {
+            var old = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try { Do(commands); }
+            finally { Console.SetOut(old); }
+            return output.ToString();
+        }
+
         public AppSession Do(params string[] commands)
         {
             foreach (var command in commands) Device.Execute(command);

@@ -16,10 +16,9 @@ namespace JalriZa.Tests
             Android.Content.Context.ActivityRequested += viewer;
             try
             {
-                using (var session = new AppSession())
+                using (var session = AppSession.AtLogin())
                 {
-                    Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
-                    session.Start().Do("wait 500", "tap Entra con SPID", "wait 1000", "link Mario Rossi", "wait 3000",
+                    session.Do("tap Entra con SPID", "wait 1000", "link Mario Rossi", "wait 3000",
                         "tap Procedi", "wait 300", "tap Conferma", "wait 2000", "tap closePopUp", "tap ☰", "tap I MIEI CERTIFICATI", "wait 2000");
                     var screen = session.Screen;
                     Assert.Contains("Certificato Vaccinale", screen);

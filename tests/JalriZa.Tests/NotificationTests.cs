@@ -15,9 +15,7 @@ namespace JalriZa.Tests
         /// <summary>Logs in and goes through the onboarding, with the notifications switch on or left off.</summary>
         internal static AppSession AtHome(bool notifications)
         {
-            var session = new AppSession();
-            Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
-            session.Start().Do("wait 500", "tap Accedi con le credenziali", "tap accedi con Sanit",
+            var session = AppSession.AtLogin().Do("tap Accedi con le credenziali", "tap accedi con Sanit",
                 "type Codice fiscale " + Cf, "type Password Password1!", "wait 2000", "tap Procedi", "wait 300");
             if (notifications) session.Do("tap (off)");
             return session.Do("tap Conferma", "wait 2000", "tap closePopUp");

@@ -22,17 +22,6 @@ namespace JalriZa.Tests
             return AppSession.LoggedIn(cf, password).Do("tap closePopUp");
         }
 
-        /// <summary>What the device prints (dialer, SMS, e-mail, browser) while the commands run.</summary>
-        static string Printed(AppSession session, params string[] commands)
-        {
-            var old = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try { session.Do(commands); }
-            finally { Console.SetOut(old); }
-            return output.ToString();
-        }
-
         static int Available(string list, string cf)
         {
             var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "test-data.json")));
@@ -113,7 +102,7 @@ namespace JalriZa.Tests
             using (var session = Home(Giulia, "Password5!"))
             {
                 session.Do("tap Vedi ricette", "wait 1000", "tap Vedi dettagli", "wait 1000", "tap ESPORTA", "wait 1000");
-                string url = Regex.Match(Printed(session, "tap Ok"), @"\[device\] open uri: (\S+)").Groups[1].Value;
+                string url = Regex.Match(session.Printed("tap Ok"), @"\[device\] open uri: (\S+)").Groups[1].Value;
                 Assert.Contains("nre=050A00000000006", url);
                 using (var http = new HttpClient())
                 {
@@ -130,11 +119,11 @@ namespace JalriZa.Tests
             using (var session = Home(Mario, "Password1!"))
             {
                 session.Do("tap Richiedi ricetta", "wait 1000", "tap t", "tap Continua", "tap Sms", "wait 300");
-                string sent = Printed(session, "tap Ok");
+                string sent = session.Printed("tap Ok");
                 Assert.Contains("[sms] to 3400000001", sent);
                 Assert.Contains("000000022 - AMOXICILLINA ESEMPIO 1 G 12 COMPRESSE", sent);
                 Assert.DoesNotContain("PARACETAMOLO", sent);
-                Assert.Contains("[dialer] call 0437000001", Printed(session, "tap Fisso", "wait 300", "tap Ok"));
+                Assert.Contains("[dialer] call 0437000001", session.Printed("tap Fisso", "wait 300", "tap Ok"));
             }
         }
 
@@ -146,7 +135,7 @@ namespace JalriZa.Tests
                 session.Do("tap Richiedi ricetta", "wait 1000", "tap t", "tap Continua", "tap e-mail", "wait 300");
                 Assert.Contains("Aggiungi indirizzo e-mail", session.Screen);
                 session.Do("type digita qui l'indirizzo mail medico.bianco@example.org", "tap Salva", "wait 300");
-                string sent = Printed(session, "tap Ok");
+                string sent = session.Printed("tap Ok");
                 Assert.Contains("[email] to medico.bianco@example.org", sent);
                 Assert.Contains("IBUPROFENE ESEMPIO 100 MG/5 ML SOSPENSIONE", sent);
                 Assert.Contains("medico.bianco@example.org", Store.GetEncrypted("medicoContatti", Giulia + "100004"));
@@ -165,7 +154,7 @@ namespace JalriZa.Tests
                 Assert.Contains("Valuta l'app", session.Screen);
                 session.Do("type rating " + stars, "tap Conferma valutazione", "wait 300");
                 Assert.Contains("[" + char.ToUpper(button[0]) + button.Substring(1) + "]", session.Screen);
-                if (printed != null) Assert.Contains(printed, Printed(session, "tap " + button));
+                if (printed != null) Assert.Contains(printed, session.Printed("tap " + button));
                 Assert.True(Store.Get<bool>("ratingShowed", "allusers"));
             }
         }
@@ -180,7 +169,7 @@ namespace JalriZa.Tests
                 Assert.Contains("Paolo Verdi", screen);
                 Assert.Contains("Via dell'ambulatorio 10, Belluno (BL)", screen);
                 Assert.Contains("Via della salute 3, Feltre (BL)", screen);
-                Assert.Contains("[dialer] call 0439000001", Printed(session, "tap 0439000001"));
+                Assert.Contains("[dialer] call 0439000001", session.Printed("tap 0439000001"));
             }
         }
 

@@ -8,12 +8,9 @@ namespace JalriZa.Tests
         [Fact]
         public void GuardianSwitchesToHisDependantAndBack()
         {
-            using (var session = new AppSession())
+            using (var session = AppSession.LoggedIn("BNCLRA75M41F205X", "Password2!"))
             {
-                Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
-                session.Start().Do("wait 500", "tap Accedi con le credenziali", "tap accedi con Sanit",
-                    "type Codice fiscale BNCLRA75M41F205X", "type Password Password2!", "wait 2000",
-                    "tap Procedi", "wait 300", "tap Conferma", "wait 2000", "tap closePopUp",
+                session.Do("tap closePopUp",
                     "tap ☰", "tap PROFILI COLLEGATI", "wait 500", "tap Luca Bianchi", "wait 2000");
                 var screen = session.Screen;
                 Assert.Contains("stai visualizzando il profilo di", screen);

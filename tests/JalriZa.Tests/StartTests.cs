@@ -36,11 +36,8 @@ namespace JalriZa.Tests
         [Fact]
         public void HistoryManagerReturnsToThePushedViewsAndForgetsThemOnClear()
         {
-            using (var session = new AppSession())
+            using (var session = AppSession.LoggedIn("RSSMRA80A01H501U", "Password1!"))
             {
-                Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
-                session.Start().Do("wait 500", "tap Accedi con le credenziali", "tap accedi con Sanit",
-                    "type Codice fiscale RSSMRA80A01H501U", "type Password Password1!", "wait 2000", "tap Procedi", "wait 300", "tap Conferma", "wait 2000");
                 var body = ((App)Application.Current).menuView.BodyAreaContentView;
                 HistoryManager.Clear();
 

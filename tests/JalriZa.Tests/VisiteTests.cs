@@ -21,8 +21,6 @@ namespace JalriZa.Tests
         internal static AppSession AtVisite(bool cupChosen = true)
         {
             var session = new AppSession();
-            // A new app process starts without the contact data of an earlier one.
-            AppState.GotDatiContatto = AppState.GotDatiContattoCUP = false;
             Store.Set<bool>("AccettazioneTermini_08", true, "allusers");
             if (cupChosen)
             {
@@ -54,17 +52,6 @@ namespace JalriZa.Tests
                 foreach (var a in Appointments(nre))
                     http.PostAsync(TestServer.Url + "/rve29", new StringContent("{\"entry\":[{\"resource\":{\"resourceType\":\"Appointment\",\"id\":\"" + a["resource"]["id"] + "\"}}]}")).Wait();
             }
-        }
-
-        /// <summary>What the device prints while the commands run (dialer, started activities).</summary>
-        static string Printed(AppSession session, params string[] commands)
-        {
-            var old = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try { session.Do(commands); }
-            finally { Console.SetOut(old); }
-            return output.ToString();
         }
 
         [Fact]
@@ -220,7 +207,7 @@ namespace JalriZa.Tests
             using (var session = AtVisite())
             {
                 session.Do("tap Vedi dettagli #3", "wait 1000", "tap ALTRE AZIONI", "tap CHIAMA CUP", "wait 1500", "tap t");
-                var printed = Printed(session, "tap Chiama");
+                var printed = session.Printed("tap Chiama");
                 Assert.Contains("[dialer] call 0439000100", printed);
             }
         }

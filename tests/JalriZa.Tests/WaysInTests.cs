@@ -29,12 +29,7 @@ namespace JalriZa.Tests
                         Assert.Equal(start == 4, LoginSingleton.getAggiornamento().obbligatorio);
                         Assert.Equal(start == 4, AndroidHost.Screen.Find("popUpClose") == null);
                     }
-                    var output = new StringWriter();
-                    var console = Console.Out;
-                    Console.SetOut(output);
-                    try { session.Do("tap Aggiorna ora"); }
-                    finally { Console.SetOut(console); }
-                    Assert.Contains("market://details?id=", output.ToString());
+                    Assert.Contains("market://details?id=", session.Printed("tap Aggiorna ora"));
                 }
             }
             finally
