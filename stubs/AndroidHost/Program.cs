@@ -53,6 +53,8 @@ namespace AndroidHost
             var files = System.IO.Path.GetFullPath(System.IO.Path.Combine(PerpetualEngine.Storage.SimpleStorage.Folder, "files"));
             System.IO.Directory.CreateDirectory(files);
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
+            // Its shared (external) storage belongs to this device too: a folder beside files/.
+            Android.OS.Environment.ExternalStorageDirectory = new Java.IO.File(System.IO.Path.GetFullPath(System.IO.Path.Combine(PerpetualEngine.Storage.SimpleStorage.Folder, "sdcard")));
             SynchronizationContext.SetSynchronizationContext(Loop);
             ShowDialogs();
             Loop.Post(_ =>
@@ -87,7 +89,7 @@ namespace AndroidHost
                         if (top == null) Activity.OnBackPressed();
                         else AnswerDialog((top as Xamarin.Forms.Internals.AlertArguments)?.Cancel ?? (top as Xamarin.Forms.Internals.ActionSheetArguments)?.Cancel ?? "");
                         break;
-                    case "pull": (Screen.Visible().Select(i => i.Element).OfType<Refractored.XamForms.PullToRefresh.PullToRefreshLayout>().FirstOrDefault() ?? throw new Exception("nothing on screen to pull")).Pull(); break;
+                    case "pull": Pull(); break;
                     case "link": LoadWebPages(); Link(arg); break;
                     case "sleep": Activity.PerformPause(); Activity.PerformStop(); break;
                     case "resume": Activity.PerformRestart(); Activity.PerformStart(); Activity.PerformResume(); break;
@@ -156,6 +158,15 @@ namespace AndroidHost
                     target.GetType().GetProperty("IsChecked")?.SetValue(target, !(bool)target.GetType().GetProperty("IsChecked").GetValue(target));
                     break;
             }
+        }
+
+        /// <summary>The pull-to-refresh layout on screen, or a list that refreshes by pulling, as Android's list does.</summary>
+        static void Pull()
+        {
+            var element = Screen.Visible().SelectMany(i => new Element[] { i.Element, i.List }).FirstOrDefault(e => e is Refractored.XamForms.PullToRefresh.PullToRefreshLayout
+                || e is ListView l && l.IsPullToRefreshEnabled && l.RefreshAllowed) ?? throw new Exception("nothing on screen to pull");
+            if (element is ListView list) ((IListViewController)list).SendRefreshing();
+            else ((Refractored.XamForms.PullToRefresh.PullToRefreshLayout)element).Pull();
         }
 
         void Type(string arg)

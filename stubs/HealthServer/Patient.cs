@@ -67,10 +67,12 @@ public static partial class Api
             lock (s.Lock)
             {
                 string crm = Q(r, "crm"), ulss = Q(r, "ulss");
-                var found = s.Data.Physicians.Where(d => crm != null ? d.Crm == crm : ulss != null && d.Ulss == ulss);
+                var found = s.Data.Physicians.Where(d => crm != null ? d.Crm == crm : ulss != null && d.Ulss == ulss).ToList();
                 return Json(new JObject
                 {
                     ["dati"] = new JArray(found.Select(d => new JObject { ["crm"] = d.Crm, ["nm"] = d.Name.ToUpperInvariant(), ["cn"] = d.Surname.ToUpperInvariant(), ["amb"] = d.Ambulatori })),
+                    // The phone numbers of the first doctor's practices, as the renewal request reads them.
+                    ["TelefonoAmbulatorio"] = new JArray(found.Take(1).SelectMany(d => d.Ambulatori.Select(a => a["tel"]))),
                 });
             }
         });
