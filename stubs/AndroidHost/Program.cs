@@ -56,6 +56,8 @@ namespace AndroidHost
             // Its shared (external) storage belongs to this device too: a folder beside files/.
             Android.OS.Environment.ExternalStorageDirectory = new Java.IO.File(System.IO.Path.GetFullPath(System.IO.Path.Combine(PerpetualEngine.Storage.SimpleStorage.Folder, "sdcard")));
             SynchronizationContext.SetSynchronizationContext(Loop);
+            // A new start of the app has no dialog open.
+            Screen.Dialogs.Clear();
             ShowDialogs();
             Loop.Post(_ =>
             {

@@ -123,7 +123,8 @@ namespace JalriZa.Tests
                 Assert.Contains("[sms] to 3400000001", sent);
                 Assert.Contains("000000022 - AMOXICILLINA ESEMPIO 1 G 12 COMPRESSE", sent);
                 Assert.DoesNotContain("PARACETAMOLO", sent);
-                Assert.Contains("[dialer] call 0437000001", session.Printed("tap Fisso", "wait 300", "tap Ok"));
+                Assert.Contains("== choice: Scegli il numero ==\n  [0437000001] [0439000001] [3400000001]", session.Printed("tap Fisso", "wait 300", "screen"));
+                Assert.Contains("[dialer] call 0439000001", session.Printed("tap 0439000001", "wait 300", "tap Ok"));
             }
         }
 
