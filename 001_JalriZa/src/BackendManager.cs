@@ -431,8 +431,7 @@ namespace JalriZa
                 request.ApplicationId = "<APPLICATION_ID>";
 
                 Rve1aResponse resp = await client.GetRve1aToken(request);
-                if (resp.Token != null && resp.Token != "")
-                    AppState.Token = resp.Token;
+                AppState.Token = resp.Token;
 
                 Store.Set<string>(StoreKeys.TokenTime.ToString(), DateTime.Now.ToString(), username);
 

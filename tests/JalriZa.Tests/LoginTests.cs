@@ -37,5 +37,22 @@ namespace JalriZa.Tests
                 Assert.Contains("Attenzione", screen);
             }
         }
+
+        [Fact]
+        public void WrongPasswordAfterARefusedLoginIsRefused()
+        {
+            using (var session = AppSession.AtLogin())
+            {
+                session.Do("tap Accedi con le credenziali", "tap accedi con Sanit",
+                    "type Codice fiscale ZNNPLA72C10F205K", "type Password Password6!", "wait 2000");
+                Assert.Contains("non risulta tra gli assistiti", session.Screen);
+
+                session.Do("tap OK", "type Codice fiscale RSSMRA80A01H501U", "type Password Sbagliata1!", "wait 2000");
+                var screen = session.Screen;
+                Assert.Contains("== SanitaLogin ==", screen);
+                Assert.Contains("credenziali errate", screen);
+                Assert.False(Store.ContainsKey("pwd", "RSSMRA80A01H501U"));
+            }
+        }
     }
 }
