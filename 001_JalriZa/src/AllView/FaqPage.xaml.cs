@@ -240,7 +240,7 @@ namespace JalriZa.AllView
 
             // replace
             text = text.Replace("@faqList", getFaqListText())
-                                    .Replace("#RESETPW", "https://www.google.com#RESETPW");
+                                    .Replace("#RESETPW", StaticVariables.RESET_PASSWORD);
 
             HtmlWebViewSource htmlSource = new HtmlWebViewSource();
             htmlSource.Html = text;
