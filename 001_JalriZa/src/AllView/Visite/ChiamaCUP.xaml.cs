@@ -267,11 +267,12 @@ namespace JalriZa.AllView.Visite
             var cup = (CUP)e.Item;
             string itemCode = cup.Codice;
 
-            cup.Selezionato = !cup.Selezionato;
-
+            // The matching button in the cells of the groups is toggled; its binding flips the
+            // tapped centre's selection and its Clicked runs Cup_Clicked.
             if (e.GetType() != typeof(ToggleButton))
             {
-                foreach (var obj in (sender as ListView).TemplatedItems)
+                ITemplatedItemsList<Cell> templatedItems = (sender as ListView).TemplatedItems;
+                foreach (var obj in Enumerable.Range(0, templatedItems.Count).SelectMany(g => templatedItems.GetGroup(g)))
                 {
                     ToggleButton btn1 = (ToggleButton)((FlexLayout)((ContentView)((ContentView)((ViewCell)obj).View).Content).Content).Children[0];
                     if (btn1.CommandParameter.ToString() == itemCode)

@@ -108,7 +108,7 @@ namespace JalriZa.AllView.Visite
                 selectedCup = contattaAltroCupVM.ListaAziende.SelectMany(s => s.ListaULSS).Where(x => x.Codice == itemCode).FirstOrDefault();
                 if (selectedCup != null)
                 {
-                    selectedCup.Selezionato = (sender as ToggleButton).IsChecked;
+                    selectedCup.Selezionato = true;
                 }
                 
                 // Continue is enabled only when exactly one office is checked across all
@@ -210,12 +210,12 @@ namespace JalriZa.AllView.Visite
             await HelpManager.playEffect(true);
             CUP item = (CUP)e.Item;
             string itemCode = item.Codice;
-            // Flips the model first. The loop below then toggles the matching button so the visual
-            // state follows the tap on the row.
-            item.Selezionato = !item.Selezionato;
+            // The matching button in the cells of the groups is toggled; its binding flips the
+            // tapped item's selection and its Clicked runs Cup_Clicked.
             if (e.GetType() != typeof(ToggleButton))
             {
-                foreach (var cell in (System.Collections.IEnumerable)(sender as Xamarin.Forms.ITemplatedItemsView<Xamarin.Forms.Cell>).TemplatedItems)
+                var templatedItems = (sender as Xamarin.Forms.ITemplatedItemsView<Xamarin.Forms.Cell>).TemplatedItems;
+                foreach (var cell in Enumerable.Range(0, templatedItems.Count).SelectMany(g => templatedItems.GetGroup(g)))
                 {
                     // This cast chain mirrors the item template exactly: ViewCell, two nested
                     // ContentViews, FlexLayout, then the ToggleButton as its first child.
