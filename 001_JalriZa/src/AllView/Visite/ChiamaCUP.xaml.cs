@@ -70,9 +70,11 @@ namespace JalriZa.AllView.Visite
                     {
                         // Both flags are set. Selezionato drives the toggle through the TwoWay
                         // binding, while callCup_Clicked reads only SelezionatoChiamata to pick
-                        // the number to dial.
+                        // the number to dial. With exactly one centre selected the call button is
+                        // enabled, as Cup_Clicked does.
                         this.selectedCup.Selezionato = true;
                         this.selectedCup.SelezionatoChiamata = true;
+                        this.callCup.IsEnabled = true;
                     }
                 }
             }
