@@ -276,7 +276,7 @@ namespace JalriZa.AllView
             }
             else
             {
-                if (!string.IsNullOrEmpty(medico.Email))
+                if (!string.IsNullOrEmpty(id == 2 ? medico.Cellulare : medico.Email))
                 {
                     Invio(id);
                 }
