@@ -305,7 +305,6 @@ namespace JalriZa.AllView
             await HelpManager.playEffect(true);
             var farmaco = (FarmacoItemModel)((ItemTappedEventArgs)e).Item;
             var itemId = farmaco.ChiaveUnivoca;
-            farmaco.Selezionato = !farmaco.Selezionato;
             // This marks the next button event as coming from the row tap, so
             // FarmacoButton_Clicked skips its own sound.
             this.isFromLsitItem = true;
@@ -314,8 +313,8 @@ namespace JalriZa.AllView
             {
                 foreach (var item in (IEnumerable<Cell>)((ListView)sender).TemplatedItems)
                 {
-                    // Matches the row's toggle button through its CommandParameter and flips it.
-                    // This keeps the button in step with the Selezionato flag just inverted.
+                    // Matches the row's toggle button through its CommandParameter and flips it;
+                    // its Clicked runs FarmacoButton_Clicked, which sets Selezionato from it.
                     if (((ToggleButton)((FlexLayout)((ContentView)((ViewCell)item).View).Content).Children[0]).CommandParameter.ToString() == itemId)
                     {
                         ((ToggleButton)((FlexLayout)((ContentView)((ViewCell)item).View).Content).Children[0]).Toogle();
