@@ -74,11 +74,14 @@ namespace JalriZa.AllView
         }
         public void ResetCertificati()
         {
-            // Only the first child survives a reset, and it is kept by reference so it is re-added
-            // as the same view. Index 0 throws if the list is already empty.
+            // The first two children (the vaccination certificate and the "Non sono presenti
+            // certificati" block) survive a reset, kept by reference so they are re-added as the
+            // same views.
             var layout = CertificatiList.Children[0];
+            var error = CertificatiList.Children[1];
             CertificatiList.Children.Clear();
             CertificatiList.Children.Add(layout);
+            CertificatiList.Children.Add(error);
         }
     }
 }
