@@ -112,6 +112,7 @@ namespace JalriZa.AllView
         {
             AddTap(stkSpid, stkSpid_Tap);
             AddTap(stkCie, stkCie_Tap);
+            AddTap(stkCovid, crmCovidVaccinazione_Tap);
             AddTap(stkSegnalazioni, stkSegnalazioni_Tap);
             AddTap(stkScopri, openFaq);
             AddTap(stkCredenziali, (s, e) => Xamarin.Forms.Application.Current.MainPage = new ScegliLogin());
@@ -479,14 +480,12 @@ namespace JalriZa.AllView
         /// </summary>
         /// <param name="appId"></param>
         /// <param name="regId"></param>
-        async void navigateToBooking(string appId, string regId)
+        void navigateToBooking(string appId, string regId)
         {
             try
             {
-                // The booking page is wrapped in its own NavigationPage before being pushed on
-                // this page's stack.
-                var page = new NavigationPage(new AllView.VaccinationDetails(appId, regId));
-                await Navigation.PushAsync(page);
+                // The booking page takes the place of this one; its back returns to a new Login.
+                Xamarin.Forms.Application.Current.MainPage = new AllView.VaccinationDetails(appId, regId);
             }
             catch (Exception)
             { }
