@@ -18,7 +18,7 @@ namespace JalriZa.Masterdetail
     {
         /// <summary>
         /// Help key of the page on screen (a HelpManager.HELP/HELPTUT key, parts joined by "£" as
-        /// HelpManager.ShowAlert takes them). Every page sets it; nothing here reads it yet.
+        /// HelpManager.ShowAlert takes them). Every page sets it; the info button shows it.
         /// </summary>
         public string infoPopUp;
 
