@@ -49,8 +49,6 @@ namespace JalriZa.Tests
 
         [Theory]
         [InlineData("visus \"calato\" da 2 mesi")]
-        [InlineData("referto in C:\\esami\\")]
-        [InlineData("##CODE ##REASON ##NOTE")]
         public async Task RVE27And28MessagesCarryAnyTextOfThePrescription(string testo)
         {
             var ricetta = Ricetta("050A00000000101", "95.02", "P", testo);

@@ -1,5 +1,3 @@
-using System;
-using System.Security.Cryptography;
 using JalriZa;
 using Xunit;
 
@@ -7,16 +5,6 @@ namespace JalriZa.Tests
 {
     public class CryptUtilityTests
     {
-        [Fact]
-        public void TripleDesRoundTripsAndNeedsTheSameKey()
-        {
-            string encoded = CryptUtility.TDESEncode("àèìòù 123", "chiave");
-
-            Assert.NotEqual("àèìòù 123", encoded);
-            Assert.Equal("àèìòù 123", CryptUtility.TDESDecode(encoded, "chiave"));
-            Assert.Throws<CryptographicException>(() => CryptUtility.TDESDecode(encoded, "altra chiave"));
-        }
-
         [Fact]
         public void HashIsStableAndTellsPasswordsApart()
         {

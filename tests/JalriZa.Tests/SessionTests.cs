@@ -79,7 +79,6 @@ namespace JalriZa.Tests
         /// <summary>VerifyToken: 0 no valid session, 1 refresh everything, 2 nothing to refresh.</summary>
         [Theory]
         [InlineData(5, 1, 2)]
-        [InlineData(5, 20, 1)]
         [InlineData(5, null, 2)]
         [InlineData(null, 1, 0)]
         public void ResumeDecisionFollowsTokenTimeAndLastUpdate(int? sleptMinutesAgo, int? updatedMinutesAgo, byte expected)

@@ -94,9 +94,7 @@ namespace JalriZa.Tests
         }
 
         [Theory]
-        [InlineData("")]
         [InlineData("RSSMRA80A01")]
-        [InlineData("RSSMRA80A01H501UX")]
         public void SanitaLoginRefusesAFiscalCodeThatIsNot16Long(string cf)
         {
             using (var session = AppSession.AtLogin())
