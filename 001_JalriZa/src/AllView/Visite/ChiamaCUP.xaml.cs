@@ -70,9 +70,11 @@ namespace JalriZa.AllView.Visite
                     {
                         // Both flags are set. Selezionato drives the toggle through the TwoWay
                         // binding, while callCup_Clicked reads only SelezionatoChiamata to pick
-                        // the number to dial.
+                        // the number to dial. With exactly one centre selected the call button is
+                        // enabled, as Cup_Clicked does.
                         this.selectedCup.Selezionato = true;
                         this.selectedCup.SelezionatoChiamata = true;
+                        this.callCup.IsEnabled = true;
                     }
                 }
             }
@@ -267,11 +269,12 @@ namespace JalriZa.AllView.Visite
             var cup = (CUP)e.Item;
             string itemCode = cup.Codice;
 
-            cup.Selezionato = !cup.Selezionato;
-
+            // The matching button in the cells of the groups is toggled; its binding flips the
+            // tapped centre's selection and its Clicked runs Cup_Clicked.
             if (e.GetType() != typeof(ToggleButton))
             {
-                foreach (var obj in (sender as ListView).TemplatedItems)
+                ITemplatedItemsList<Cell> templatedItems = (sender as ListView).TemplatedItems;
+                foreach (var obj in Enumerable.Range(0, templatedItems.Count).SelectMany(g => templatedItems.GetGroup(g)))
                 {
                     ToggleButton btn1 = (ToggleButton)((FlexLayout)((ContentView)((ContentView)((ViewCell)obj).View).Content).Content).Children[0];
                     if (btn1.CommandParameter.ToString() == itemCode)
