@@ -206,9 +206,11 @@ namespace JalriZa.Tests
         {
             using (var session = AtVisite())
             {
-                session.Do("tap Vedi dettagli #3", "wait 1000", "tap ALTRE AZIONI", "tap CHIAMA CUP", "wait 1500", "tap t");
-                var printed = session.Printed("tap Chiama");
-                Assert.Contains("[dialer] call 0439000100", printed);
+                Store.SetEncrypted("CUP", "050102", CF);
+                session.Do("tap Vedi dettagli #3", "wait 1000", "tap ALTRE AZIONI", "tap CHIAMA CUP", "wait 1500", "tap Belluno");
+                Assert.Contains("[dialer] call 0437000100", session.Printed("tap Chiama"));
+                session.Do("tap closePopUp", "back", "wait 1000", "tap ALTRE AZIONI", "tap CHIAMA CUP", "wait 1500");
+                Assert.Contains("[dialer] call 0439000100", session.Printed("tap Chiama"));
             }
         }
 

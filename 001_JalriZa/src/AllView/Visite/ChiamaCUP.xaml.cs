@@ -53,7 +53,7 @@ namespace JalriZa.AllView.Visite
             }
 
             this.visita = _visita;
-            (from s1 in (chiamaCupVM.ListaAziende.SelectMany(s => s.ListaULSS)) where s1.Selezionato == true select s1).ToList().ForEach(c => c.Selezionato = false);
+            (from s1 in (chiamaCupVM.ListaAziende.SelectMany(s => s.ListaULSS)) where s1.Selezionato || s1.SelezionatoChiamata select s1).ToList().ForEach(c => { c.Selezionato = false; c.SelezionatoChiamata = false; });
 
             // Restore Default Value
             if (Store.ContainsKey("CUP", cf))
