@@ -133,7 +133,9 @@ namespace JalriZa.Tests
         {
             using (var session = Home(Giulia, "Password5!"))
             {
-                session.Do("tap Richiedi ricetta", "wait 1000", "tap t", "tap Continua", "tap e-mail", "wait 300");
+                session.Do("tap Richiedi ricetta", "wait 1000", "tap t", "tap Continua", "tap Cellulare", "wait 300");
+                Assert.Contains("Aggiungi numero di cellulare", session.Screen);
+                session.Do("tap Inserisci più tardi", "tap e-mail", "wait 300");
                 Assert.Contains("Aggiungi indirizzo e-mail", session.Screen);
                 session.Do("type digita qui l'indirizzo mail medico.bianco@example.org", "tap Salva", "wait 300");
                 string sent = session.Printed("tap Ok");

@@ -235,7 +235,7 @@ namespace JalriZa.AllView
             }
             nums.RemoveAll(string.IsNullOrEmpty);
 
-            if ((id == 0 || id == 1))
+            if (id == 0)
             {
                 if (nums.Count > 1)
                 {
@@ -276,7 +276,7 @@ namespace JalriZa.AllView
             }
             else
             {
-                if (!string.IsNullOrEmpty(id == 2 ? medico.Cellulare : medico.Email))
+                if (!string.IsNullOrEmpty(id == 1 || id == 2 ? medico.Cellulare : medico.Email))
                 {
                     Invio(id);
                 }
