@@ -188,7 +188,7 @@ namespace AndroidHost
             {
                 if (dialog is Xamarin.Forms.Internals.AlertArguments a)
                     sb.AppendLine("== alert: " + a.Title + " ==").AppendLine("  " + a.Message)
-                      .AppendLine("  [" + a.Accept + "]" + (a.Cancel != null ? " [" + a.Cancel + "]" : ""));
+                      .AppendLine("  " + string.Join(" ", new[] { a.Accept, a.Cancel }.Where(b => b != null).Select(b => "[" + b + "]")));
                 else if (dialog is Xamarin.Forms.Internals.ActionSheetArguments sheet)
                     sb.AppendLine("== choice: " + sheet.Title + " ==")
                       .AppendLine("  " + string.Join(" ", sheet.Buttons.Concat(new[] { sheet.Destruction, sheet.Cancel }).Where(b => b != null).Select(b => "[" + b + "]")));
