@@ -555,9 +555,9 @@ namespace JalriZa.AllView
             }
             catch (Exception ex)
             {
-                // The SPID path shows its alert from a background task and adds an "errore:"
+                // The SPID path shows its alert through the main thread and adds an "errore:"
                 // prefix, unlike the CIE path.
-                Task.Run(async () =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await DisplayAlert("Errore", "errore: " + ex.Message, "Ok");
                 });
