@@ -71,9 +71,12 @@ namespace JalriZa.AllView {
             };
             entryEmail.Unfocused += delegate {
                 try {
-                    // doctor stays null until Refresh finds stored contacts, so without them a
-                    // changed value is neither checked nor saved. The check also runs only when
+                    // doctor is created empty when Refresh has found no stored contacts, so a
+                    // first value can be checked and saved. The check runs only when
                     // the text differs from the stored value.
+                    if (doctor == null) {
+                        doctor = new Persona();
+                    }
                     if (doctor != null && entryEmail.Text != doctor.Email) {
                         this.CheckEmail();
                     }
@@ -100,6 +103,9 @@ namespace JalriZa.AllView {
             };
             entryCell.Unfocused += delegate {
                 try {
+                    if (doctor == null) {
+                        doctor = new Persona();
+                    }
                     if (doctor != null && entryCell.Text != doctor.Cellulare) {
                         this.CheckCell();
                     }
@@ -247,7 +253,7 @@ namespace JalriZa.AllView {
         }
 
         public static bool IsValidEmail(string email) {
-            email = email.Trim();
+            email = (email ?? "").Trim();
             Regex regex = new Regex(@"^([0-9a-zA-Z]([-\.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,63})$");
             // An empty or all-whitespace e-mail counts as valid, which lets the user clear the
             // stored value.
@@ -258,7 +264,7 @@ namespace JalriZa.AllView {
         }
 
         public static bool IsValidTel(string tel) {
-            tel = tel.Trim();
+            tel = (tel ?? "").Trim();
             tel = Regex.Replace(tel, @"\s", "");
             tel = Regex.Replace(tel, @"\p{Cf}", "");
             // An optional 0039, +39 or +0039 prefix, then 10 digits (3+7) or 9 to 10 digits (4+5
