@@ -26,6 +26,7 @@ namespace JalriZa.AllView
 				viewModel.RefreshCommand = new Command(async () =>
 				{
 					await Refresh();
+					pullToRefresh.IsRefreshing = false;
 				});
 
 				BindingContext = viewModel;
