@@ -225,7 +225,9 @@ namespace JalriZa.Tests
                 Assert.Contains("hai 2 ricette archiviate", archive);
                 Assert.Contains("- emocromo", archive);
 
-                session.Do("tap Vedi dettagli", "wait 1000", "tap RIPRISTINA", "wait 500", "tap OK", "wait 1500");
+                // The barcodes and back first, so the detail is the one the history rebuilds.
+                session.Do("tap Vedi dettagli", "wait 1000", "tap barcodeDetail", "wait 1000", "back", "wait 1000",
+                    "tap RIPRISTINA", "wait 500", "tap OK", "wait 1500");
                 Assert.Contains("ARCHIVIA", session.Screen);
                 session.Do("back", "wait 1500");
                 var list = session.Screen;

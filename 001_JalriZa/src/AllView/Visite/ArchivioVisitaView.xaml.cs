@@ -181,6 +181,7 @@ namespace JalriZa.AllView.Visite
             // configuration[0] is the JSON written by GetConfiguration, so the two methods
             // round-trip the prescription.
             prescrizioneVisita = JsonConvert.DeserializeObject<BusinessObjects.PrescrizioneVisita>(configuration[0]);
+            visitaViewModel = new VisitaViewModel(prescrizioneVisita);
             this.Refresh();
 
         }
