@@ -93,14 +93,16 @@ namespace JalriZa.AllView.Visite
 		async Task InitializeAsync ()
 		{
 			((App)Application.Current).menuView.LoadingOverlay.IsVisible = true;
-			// A failed load is swallowed, so the overlay is always hidden afterward. The list is
-			// then left as far as Refresh got.
+			// A failed load is logged and the refreshing indicator cleared, so the overlay is always
+			// hidden afterward. The list is then left as far as Refresh got.
 			try
 			{
 				await Refresh ();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				System.Diagnostics.Debug.WriteLine(ex.ToString());
+				SetRefreshStatuTo(false);
 			}
 
 			((App)Application.Current).menuView.LoadingOverlay.IsVisible = false;
