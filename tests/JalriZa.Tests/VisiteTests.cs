@@ -215,6 +215,18 @@ namespace JalriZa.Tests
         }
 
         [Fact]
+        public void LeavingAnotherCupOfAnotherUlssWarnsThatTheChoiceIsNotSaved()
+        {
+            using (var session = AtVisite(cupChosen: false))
+            {
+                session.Do("tap Procedi", "wait 1000", "tap Belluno", "tap Salva", "wait 2000", "tap OK", "wait 2000",
+                    "tap Contatta il CUP #2", "wait 1500", "tap Non trovi un'opzione adatta?", "tap Cerca in un altro CUP", "wait 1000",
+                    "tap Rovigo/Adria", "back", "wait 300");
+                Assert.Contains("Tornando indietro la tua scelta non verrà salvata.", session.Screen);
+            }
+        }
+
+        [Fact]
         public void ArchivedPrescriptionIsRestoredFromTheArchive()
         {
             using (var session = AtVisite())

@@ -131,9 +131,9 @@ namespace JalriZa.AllView.Visite
         }
 
         public bool CanSetCUP() {
-            // Only the selections within currentUlss are checked here, not the whole list. On both
+            // The selections across all authorities in the list are checked here. On both
             // warnings, Ok goes back with the previous office via TornaIndietro.
-            if (!currentUlss.ListaULSS.Where(x => x.Selezionato).Any())
+            if (!contattaAltroCupVM.ListaAziende.SelectMany(s => s.ListaULSS).Where(x => x.Selezionato).Any())
             {
                 var SelezionareCUP = HelpManager.GetContentViewFromKey(HelpManager.GetHelpDict()["SelezionareCUP"], TextAlignment.Start);
                 ((App)App.Current).menuView.PopUpSingle(SelezionareCUP, () => {
