@@ -143,8 +143,8 @@ namespace JalriZa.AllView.Visite
 
         /// <summary>
         /// Shows the loading overlay and runs Refresh, then picks the info popup and which panels
-        /// are visible. Any exception from Refresh is swallowed, so stay remains true and the
-        /// screen falls back to the bookable layout with no slots. The overlay is always hidden at
+        /// are visible. Any exception from Refresh sets stay to false, so no panel or popup is
+        /// chosen and the bookable layout is not shown. The overlay is always hidden at
         /// the end, on every path.
         /// </summary>
         private async Task InitializeAsync()
@@ -158,7 +158,7 @@ namespace JalriZa.AllView.Visite
             }
             catch (Exception)
             {
-
+                stay = false;
             }
 
             if (stay)
