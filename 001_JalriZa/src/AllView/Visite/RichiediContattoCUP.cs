@@ -70,7 +70,7 @@ namespace JalriZa.AllView.Visite
                 if (!string.IsNullOrEmpty(currentCupCode))
                 {
                     currentUlss = AziendeULSS.VENETO.Where(x => x.ListaULSS.Any(y => y.Codice == currentCupCode)).FirstOrDefault();
-                    UlssName.Text = currentUlss.Descrizione;
+                    UlssName.Text = currentUlss?.Descrizione;
                 }
             }
 
@@ -176,8 +176,8 @@ namespace JalriZa.AllView.Visite
                 ((App)App.Current).menuView.infoPopUp = "ContattaIlCupUnico£RichiestaContatto";
             }
 
-            lblCUP.Text = cup.Descrizione;
-            AutomationProperties.SetName(this.lblCUP, $"{cup.Descrizione}");
+            lblCUP.Text = cup?.Descrizione;
+            AutomationProperties.SetName(this.lblCUP, $"{cup?.Descrizione}");
 
             // When a key is absent, the label still shows its prefix with an empty value.
             var email = Store.ContainsKey("mailuser", cf) ? Store.GetEncrypted("mailuser", cf) : "";
