@@ -123,7 +123,7 @@ namespace JalriZa.AllView.Visite
         /// <summary>
         /// The history entry is pushed before the body is replaced by the summary.
         /// </summary>
-        public async void Continue(object sender, EventArgs e)
+        public async Task Continue(object sender, EventArgs e)
         {
             await HelpManager.playEffect(false);
             HistoryManager.Push();
@@ -135,7 +135,7 @@ namespace JalriZa.AllView.Visite
         /// The current CUP, toggle states, notes and the RVE27 flag are handed over. These are the
         /// values the constructor takes, so the form can be rebuilt with them.
         /// </summary>
-        async void ContactAnotherCup(object sender, EventArgs e)
+        async Task ContactAnotherCup(object sender, EventArgs e)
         {
             await HelpManager.playEffect(false);
             ((App)Application.Current).menuView.BodyAreaContentView.Content = new ContattaAltroCup(visitaViewModel, cup, TB_Email.IsChecked, TB_Cellulare.IsChecked, Note.Text, callRVE27Again);

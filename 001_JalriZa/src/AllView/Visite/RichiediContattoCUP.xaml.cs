@@ -99,7 +99,7 @@ namespace JalriZa.AllView.Visite
                 TextColor = Risorsa<Color>("white"),
                 BackgroundColor = Risorsa<Color>("primary")
             };
-            btnSelectCup.Clicked += ContactAnotherCup;
+            btnSelectCup.Clicked += async (s, e) => await ContactAnotherCup(s, e);
             btnSelectCup.SetValue(CustomButton.LineBreakModeProperty, "TailTruncation");
             AutomationProperties.SetIsInAccessibleTree(btnSelectCup, true);
             AutomationProperties.SetName(btnSelectCup, "Contatta un altro CUP");
@@ -309,7 +309,7 @@ namespace JalriZa.AllView.Visite
             };
             AutomationProperties.SetIsInAccessibleTree(btnContinua, true);
             AutomationProperties.SetName(btnContinua, "Continua");
-            btnContinua.Clicked += Continue;
+            btnContinua.Clicked += async (s, e) => await Continue(s, e);
             btnContinua.SetValue(CustomButton.LineBreakModeProperty, "TailTruncation");
 
             Content = new StackLayout
