@@ -69,7 +69,7 @@ namespace JalriZa.AllView.Visite {
         }
 
         /// <summary>
-        /// Any exception from the popup or the booking call is swallowed here. The loading overlay
+        /// Any exception from the popup or the booking call shows the generic error popup. The loading overlay
         /// below is then hidden on every path, including when the user cancels.
         /// </summary>
         public async void Conferma_Clicked(object sender, EventArgs e) {
@@ -90,6 +90,8 @@ namespace JalriZa.AllView.Visite {
                 }
             }
             catch {
+                ContentView msg = Masterdetail.HelpManager.GetContentViewFromKey("Ops, si è verificato un errore!\nTi invitiamo a riprovare più tardi.", TextAlignment.Start);
+                ((App)global::Xamarin.Forms.Application.Current).menuView.PopUpSingle(msg, null, null, "Attenzione", "Ok", false, true, false, null, false, false, true);
             }
             ((VisualElement)((App)global::Xamarin.Forms.Application.Current).menuView.BlueLoadingOverlay).IsVisible = false;
         }
