@@ -33,9 +33,9 @@ namespace JalriZa.AllView
             loadingOverlay.IsVisible = true;
 
             // Expects "address#Title_Text"; underscores become spaces. With no "#", IndexOf
-            // returns -1, so the title becomes the whole url and the next line throws.
+            // returns -1, so the title and the address both become the whole url.
             string title = url.Substring(url.IndexOf("#") + 1).Replace("_", " ");
-            string webUrl = url.Substring(0, url.IndexOf("#"));
+            string webUrl = url.IndexOf("#") < 0 ? url : url.Substring(0, url.IndexOf("#"));
 
             // "##" overrides the single-"#" split: for "page##My_Title", the lines above give "#My
             // Title", so both parts are recomputed past the double marker.
