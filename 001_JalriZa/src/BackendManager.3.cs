@@ -148,9 +148,10 @@ namespace JalriZa
                                     prenotazione.Slot = slot;
                                     prenotazione.Location = prenotazioneJToken["resource"]["contained"].Where(x => x["resourceType"].ToString() == "Location" && x["id"].ToString() == id).First();
                                     // The record and PDF are only rewritten when the booking code
-                                    // changes, so repeated polls for the same appointment do not
-                                    // download and re-encrypt the PDF each time.
-                                    if (prescrizione.PrenotazioneBooked == null || prescrizione.PrenotazioneBooked.CodicePrenotazione != prenotazione.CodicePrenotazione)
+                                    // changes or its PDF is missing, so repeated polls for the same
+                                    // appointment do not download and re-encrypt the PDF each time,
+                                    // and a failed download is tried again on the next poll.
+                                    if (prescrizione.PrenotazioneBooked == null || prescrizione.PrenotazioneBooked.CodicePrenotazione != prenotazione.CodicePrenotazione || !Store.ContainsKey("pdf_" + prenotazione.CodicePrenotazione, cf))
                                     {
                                         prescrizione.PrenotazioneBooked = prenotazione;
                                         prescrizione.PrenotataInApp = true;
@@ -334,9 +335,9 @@ namespace JalriZa
                 }
                 else if (prescrizione.Stato == "IN_CARICO")
                 {
-                    int x = 0;
-                    // A missing or unreadable total counts as zero, which is treated as a
-                    // cancellation by the health authority and clears the booking.
+                    int x = -1;
+                    // A missing or unreadable total is not read as zero; only a total of zero is
+                    // treated as a cancellation by the health authority and clears the booking.
                     try { x = serialized["total"].Value<int>(); } catch { }
                     //Appuntamento cancellato dall'ASL
                     if (x == 0)
