@@ -65,9 +65,9 @@ namespace JalriZa
 
                 //Medico prescrittore Nome e Cognome
                 var medicoCognomeNode = rootNode.SelectSingleNode("/a:ClinicalDocument/a:author/a:assignedAuthor/a:assignedPerson/a:name/a:family", nsmgr);
-                prescrizione.MedicoPrescrittoreNome = medicoCognomeNode?.InnerText;
+                prescrizione.MedicoPrescrittoreCognome = medicoCognomeNode?.InnerText;
                 var medicoNomeNode = rootNode.SelectSingleNode("/a:ClinicalDocument/a:author/a:assignedAuthor/a:assignedPerson/a:name/a:given", nsmgr);
-                prescrizione.MedicoPrescrittoreCognome = medicoNomeNode?.InnerText;
+                prescrizione.MedicoPrescrittoreNome = medicoNomeNode?.InnerText;
 
                 //Regione di appartenenza del medico
                 var medicoAziendaULSSNode = rootNode.SelectSingleNode("/a:ClinicalDocument/a:custodian/a:assignedCustodian/a:representedCustodianOrganization/a:id[@root='2.16.840.1.113883.2.9.4.1.1']/@extension", nsmgr);
@@ -173,7 +173,7 @@ namespace JalriZa
 
                 //Codice esenzione (se presente)
                 XmlNode codiceEsenzioneNode = rootNode.SelectSingleNode("/a:ClinicalDocument/a:component/a:structuredBody/a:component/a:section[a:code/@code='57827-8']/a:entry/a:act/a:code/@code", nsmgr);
-                var codiceEsenzione = codiceEsenzioneNode.Value;
+                var codiceEsenzione = codiceEsenzioneNode?.Value;
                 prescrizione.CodiceEsenzione = codiceEsenzione;
                 // "20180416171032+0200"
                 XmlNode dataPrescrizioneNode = rootNode.SelectSingleNode("/a:ClinicalDocument/a:author/a:time/@value", nsmgr);
@@ -342,7 +342,7 @@ namespace JalriZa
                         XmlNode farmacoDescrizioneAICNode = entryNode.SelectSingleNode("./a:supply/a:product/a:manufacturedProduct/a:manufacturedLabeledDrug/a:name", nsmgr);
                         XmlNode farmacoCodiceEquivalenteNode = entryNode.SelectSingleNode("./a:supply/a:product/a:manufacturedProduct/a:manufacturedLabeledDrug/a:code/a:translation/@code", nsmgr);
                         XmlNode farmacoDescrizioneEquivalenteNode = entryNode.SelectSingleNode("./a:supply/a:product/a:manufacturedProduct/a:manufacturedLabeledDrug/a:code/a:translation/@displayName", nsmgr);
-                        XmlNode farmacoQuantitaNode = entryNode.SelectSingleNode("./a:supply/a:quantity", nsmgr);
+                        XmlNode farmacoQuantitaNode = entryNode.SelectSingleNode("./a:supply/a:quantity/@value", nsmgr);
 
                         var aic = farmacoAICNode?.Value;
                         var descrizioneaic = farmacoDescrizioneAICNode?.InnerText;

@@ -69,7 +69,7 @@ namespace JalriZa.Tests
                 var detail = session.Screen;
                 Assert.Contains("DETTAGLI RICETTA", detail);
                 Assert.Contains("prima visita oculistica", detail);
-                Assert.Contains("medico prescrittore: Verdi Paolo", detail);
+                Assert.Contains("medico prescrittore: Paolo Verdi", detail);
                 Assert.Contains("visione offuscata", detail);
                 Assert.Contains("*050A0* / *0000000101*", detail);
                 Assert.Contains("CONTATTA CUP", detail);
