@@ -212,7 +212,7 @@ namespace JalriZa
 
             string registryCode = "";
 
-            if (patient["extension"].Where(x => x["authority"] != null).Any())
+            if (patient["extension"] != null && patient["extension"].Where(x => x["authority"] != null).Any())
             {
                 registryCode = patient["extension"].Where(x => x["authority"] != null).First()["authority"]["reference"].Value<string>();
             }
