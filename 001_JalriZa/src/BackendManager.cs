@@ -46,8 +46,8 @@ namespace JalriZa
                 HttpClient client = new HttpClient();
 
                 client.DefaultRequestHeaders.Add("Authorization", "IHE-SAML " + AppState.Token);
-                uri += "?email=" + email;
-                uri += "&tel=" + tel;
+                uri += "?email=" + Uri.EscapeDataString(email ?? "");
+                uri += "&tel=" + Uri.EscapeDataString(tel ?? "");
                 HttpResponseMessage response = await client.GetAsync(uri);
 
                 return response.IsSuccessStatusCode && await SetConsensi(email, tel);
