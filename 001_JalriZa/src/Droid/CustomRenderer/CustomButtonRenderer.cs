@@ -139,7 +139,10 @@ namespace JalriZa.Droid.CustomRenderer
             // Only alpha changes, so the RGB of the background colour is kept through repeated
             // enable and disable changes.
             var formsIsEnabled = button.IsEnabled ? 1.0 : 0.6;
-            button.BackgroundColor = Xamarin.Forms.Color.FromRgba(formsRedColor, formsGreenColor, formsBlueColor, formsIsEnabled);
+            if (!button.BackgroundColor.IsDefault)
+            {
+                button.BackgroundColor = Xamarin.Forms.Color.FromRgba(formsRedColor, formsGreenColor, formsBlueColor, formsIsEnabled);
+            }
 
             (Control as TextView).SetTextColor(button.TextColor.ToAndroid());
         }
