@@ -141,8 +141,8 @@ namespace JalriZa.Droid.CustomRenderer
         /// </summary>
         private void updateFont(PCL.CustomEditor element)
         {
-            // A null FontFamily throws here.
-            string[] fonts = element.FontFamily.Split('#');
+            // A null FontFamily gives null here, so no font is loaded.
+            string[] fonts = element.FontFamily?.Split('#');
             if (fonts != null && fonts.Length > 0 && !string.IsNullOrEmpty(fonts[0]))
             {
                 Typeface typeRegular = Typeface.CreateFromAsset(Forms.Context.Assets, fonts[0]);
