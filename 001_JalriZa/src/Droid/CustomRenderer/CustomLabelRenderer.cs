@@ -70,7 +70,7 @@ namespace JalriZa.Droid.CustomRenderer
 
             // ForceOneLine caps the label at one line; OnSizeChanged then shrinks the text size
             // until it fits.
-            if (anotherLabel.ForceOneLine)
+            if (anotherLabel != null && anotherLabel.ForceOneLine)
             {
                 Control.Gravity = GravityFlags.CenterVertical;
                 Control.SetMaxLines(1);
@@ -227,8 +227,9 @@ namespace JalriZa.Droid.CustomRenderer
             // which asks for another layout pass.
             if (customLabel.MinimumHeightRequest > 0)
             {
-                var newHeightRequest = Math.Max(h, customLabel.MinimumHeightRequest);
-                if (h != newHeightRequest)
+                double heightDip = h / Context.Resources.DisplayMetrics.Density;
+                var newHeightRequest = Math.Max(heightDip, customLabel.MinimumHeightRequest);
+                if (heightDip != newHeightRequest)
                 {
                     customLabel.HeightRequest = newHeightRequest;
                 }
