@@ -34,7 +34,7 @@ namespace JalriZa.Droid.CustomRenderer
 
             if (font.FontAttributes.HasFlag(FontAttributes.Italic))
             {
-                _typeFace = Typeface.Create(_typeFace, FontStyle.Italic);
+                _typeFace = Typeface.Create(_typeFace, font.FontAttributes.HasFlag(FontAttributes.Bold) ? FontStyle.BoldItalic : FontStyle.Italic);
             }
         }
 
