@@ -8,7 +8,7 @@ namespace JalriZa.Droid.CustomRenderer
 {
     /// <summary>
     /// Login WebView client: hands "OpenApp" links to the electronic-ID app and reports URLs
-    /// containing the callback.
+    /// starting with the callback.
     /// </summary>
     class CustomWebViewClient : WebViewClient
     {
@@ -65,9 +65,9 @@ namespace JalriZa.Droid.CustomRenderer
                 return true;
             }
 
-            // Substring match, so the callback URL anywhere in the string fires the event. Loading
+            // Only a URL that starts with the callback URL fires the event. Loading
             // then continues normally.
-            if (url.Contains(callBackUrl))
+            if (url.StartsWith(callBackUrl))
             {
                 OnAuthenticationSucceeded?.Invoke(url);
             }
@@ -98,7 +98,7 @@ namespace JalriZa.Droid.CustomRenderer
                 return true;
             }
 
-            if (url.Contains(callBackUrl))
+            if (url.StartsWith(callBackUrl))
             {
                 OnAuthenticationSucceeded?.Invoke(url);
             }
