@@ -81,6 +81,7 @@ namespace JalriZa.Droid.CustomRenderer
             cwwwclient.OnAuthenticationSucceeded += new CustomWebViewClient.OnAuthenticationSucceededDelegate(OnAuthenticationSucceeded);
 
             nativeWebView.SetWebViewClient(cwwwclient);
+            SetNativeControl(nativeWebView);
         }
 
         public void OnAuthenticationSucceeded(string url)
