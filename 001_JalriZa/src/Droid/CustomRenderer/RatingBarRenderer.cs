@@ -50,10 +50,12 @@ namespace JalriZa.Droid.CustomRenderer
                 default:
                     break;
             }
-            // Only the lower bound is clamped; touches past the right edge can exceed
+            // The rate is clamped between MinimumValue and
             // NumberOfSteps.
             if (rate < Element.MinimumValue)
                 rate = Element.MinimumValue;
+            if (rate > Element.NumberOfSteps)
+                rate = Element.NumberOfSteps;
             Element.Rating = rate;
 
             return true;
