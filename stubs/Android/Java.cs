@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android: the Java.Lang and Java.IO types the app uses (the base of every Android
-// object, Class.FromType, File, FileDescriptor and FileOutputStream over a local file).
+// object, Java's Exception, Class.FromType, File, FileDescriptor and FileOutputStream over a local file).
 using System;
 
 namespace Java.Lang
@@ -21,6 +21,9 @@ namespace Java.Lang
     }
 
     public interface ICharSequence { }
+
+    /// <summary>An exception thrown on the Java side of a call.</summary>
+    public class Exception : System.Exception { }
 
     /// <summary>A Java class object for a managed type.</summary>
     public sealed class Class : Object

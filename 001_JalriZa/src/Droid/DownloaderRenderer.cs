@@ -27,8 +27,9 @@ namespace JalriZa.Droid
         {
             try
             {
-                // The write happens when the activity posts the picked Uri. This subscription is
-                // never removed, and later calls register the same subscriber again.
+                // The write happens when the activity posts the picked Uri. Any earlier subscription
+                // is removed first, so only the latest bytes are written.
+                MessagingCenter.Unsubscribe<CreateFileCallback>(this, "CreateFileExternalAuthenticationCallback");
                 MessagingCenter.Subscribe<CreateFileCallback>(this, "CreateFileExternalAuthenticationCallback", async (callback) =>
                 {
                     try
@@ -45,6 +46,9 @@ namespace JalriZa.Droid
                     {
                     }
                     catch (System.IO.IOException ex)
+                    {
+                    }
+                    catch (Java.Lang.Exception ex)
                     {
                     }
                 });
