@@ -36,7 +36,9 @@ namespace JalriZa.Droid
             catch (NotificationException.CreateNotificationException e)
             {
                 // Runs from the service, so the alert may be shown while the app is not on screen.
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Impossibile attivare le notifiche", "É accaduto un errore durante l'attivazione delle notiche. Riprova più tardi", "OK");
+                var page = Xamarin.Forms.Application.Current?.MainPage;
+                if (page != null)
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await page.DisplayAlert("Impossibile attivare le notifiche", "É accaduto un errore durante l'attivazione delle notiche. Riprova più tardi", "OK"));
             }
         }
     }
