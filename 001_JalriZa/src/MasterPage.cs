@@ -125,6 +125,7 @@ namespace JalriZa
                 if (((App)Application.Current).menuView.SecondLevelOpen)
                 {
                     ((App)Application.Current).menuView.backToFirstLevel();
+                    return true;
                 }
                 else
                 {
@@ -738,18 +739,15 @@ namespace JalriZa
             string targetFile = "";
             try
             {
-                // Looks for the file in the app's external documents folder first, then in the
-                // internal documents folder; each location is checked separately.
+                // Looks for the file in the app's external documents folder first, then, if it is
+                // not there, in the internal documents folder.
                 targetFile = System.IO.Path.Combine(Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDocuments).Path, filename);
 
                 if (System.IO.File.Exists(targetFile))
 
                 {
                     DependencyService.Get<IDocumentViewer>().ShowDocumentFile(targetFile, type);
-                }
-                else
-                {
-                    Application.Current.MainPage.DisplayAlert("Impossibile recuperare il file", "É accaduto un errore durante il recupero del file.", "OK");
+                    return;
                 }
                 targetFile = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), filename);
 
@@ -779,15 +777,15 @@ namespace JalriZa
             bool isExist = false;
             try
             {
-                // Checks both the external and the internal documents folders. The returned value
-                // is set by the last check.
+                // Checks both the external and the internal documents folders; a file in either
+                // counts.
                 var targetFile = System.IO.Path.Combine(Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDocuments).Path, filename);
                 if (System.IO.File.Exists(targetFile))
                 {
                     isExist = true;
                 }
                 targetFile = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), filename);
-                isExist = System.IO.File.Exists(targetFile);
+                isExist = isExist || System.IO.File.Exists(targetFile);
 
             }
             catch (Exception)
@@ -838,15 +836,14 @@ namespace JalriZa
             bool isExist = false;
             try
             {
-                // Like CheckFileExist, the result is decided by the internal documents folder
-                // check.
+                // Like CheckFileExist, a folder in either location counts.
                 var targetFile = System.IO.Path.Combine(Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDocuments).Path, folderName);
                 if (System.IO.Directory.Exists(targetFile))
                 {
                     isExist = true;
                 }
                 targetFile = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), folderName);
-                isExist = System.IO.Directory.Exists(targetFile);
+                isExist = isExist || System.IO.Directory.Exists(targetFile);
 
             }
             catch (Exception)
