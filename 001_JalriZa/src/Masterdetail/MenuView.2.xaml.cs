@@ -280,12 +280,13 @@ namespace JalriZa.Masterdetail
 
 
         /// <summary>
-        /// Returns a task that completes only when one of the two buttons is tapped: true for
-        /// confirm, false for decline. Closing with the top icon runs closeFunc and never completes
-        /// the task, so an awaiting caller stays suspended.
+        /// Returns a task that completes when one of the two buttons is tapped: true for
+        /// confirm, false for decline. Closing with the top icon runs closeFunc and completes
+        /// the task with false.
         /// </summary>
         public Task<bool> PopUpConfirm(ContentView contentView, Func<object> closeFunc = null, string title = "Conferma", string confirmTxt = "Sì", string declineTxt = "No")
         {
+            var tcs = new TaskCompletionSource<bool>();
             #region CLOSE POP UP
             TapGestureRecognizer closePopUp = new TapGestureRecognizer();
             closePopUp.Tapped += async (sender, e) =>
@@ -293,6 +294,7 @@ namespace JalriZa.Masterdetail
                 await HelpManager.playEffect(false);
                 CloseAlert(false);
                 closeFunc?.Invoke();
+                tcs.TrySetResult(false);
             };
 
             //non possiamo usare OnTapAddHighlight perchè il contentView figlio ha troppi fratelli
@@ -303,7 +305,6 @@ namespace JalriZa.Masterdetail
             ClosePopUpButton.IsVisible = true;
             #endregion
             #region POP UP BUTTON
-            var tcs = new TaskCompletionSource<bool>();
             var btn1 = new CustomButton
             {
                 Text = HelpManager.CapitalizeFirst(confirmTxt),
