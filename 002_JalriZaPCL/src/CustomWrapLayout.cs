@@ -132,12 +132,13 @@ namespace JalriZa.PCL
                 double childWidth = childRequest.Request.Width + ColumnSpacing;
                 double childHeight = childRequest.Request.Height + RowSpacing;
 
-                // A wrap moves down by the tallest child seen so far. maxHeight is never reset, so
-                // one tall child makes every row after it that tall.
+                // A wrap moves down by the tallest child of the row just ended, and maxHeight
+                // starts again for the new row.
                 if (x + childWidth > spaceLeft)
                 {
                     x = 0;
                     y += maxHeight;
+                    maxHeight = 0.0;
 
                     // The count check keeps an empty row out of the result when the very first
                     // child is already too wide.
