@@ -69,7 +69,7 @@ namespace JalriZa.Tests
                 var detail = session.Screen;
                 Assert.Contains("DETTAGLI RICETTA", detail);
                 Assert.Contains("prima visita oculistica", detail);
-                Assert.Contains("medico prescrittore: Verdi Paolo", detail);
+                Assert.Contains("medico prescrittore: Paolo Verdi", detail);
                 Assert.Contains("visione offuscata", detail);
                 Assert.Contains("*050A0* / *0000000101*", detail);
                 Assert.Contains("CONTATTA CUP", detail);
@@ -215,6 +215,18 @@ namespace JalriZa.Tests
         }
 
         [Fact]
+        public void LeavingAnotherCupOfAnotherUlssWarnsThatTheChoiceIsNotSaved()
+        {
+            using (var session = AtVisite(cupChosen: false))
+            {
+                session.Do("tap Procedi", "wait 1000", "tap Belluno", "tap Salva", "wait 2000", "tap OK", "wait 2000",
+                    "tap Contatta il CUP #2", "wait 1500", "tap Non trovi un'opzione adatta?", "tap Cerca in un altro CUP", "wait 1000",
+                    "tap Rovigo/Adria", "back", "wait 300");
+                Assert.Contains("Tornando indietro la tua scelta non verrà salvata.", session.Screen);
+            }
+        }
+
+        [Fact]
         public void ArchivedPrescriptionIsRestoredFromTheArchive()
         {
             using (var session = AtVisite())
@@ -225,7 +237,9 @@ namespace JalriZa.Tests
                 Assert.Contains("hai 2 ricette archiviate", archive);
                 Assert.Contains("- emocromo", archive);
 
-                session.Do("tap Vedi dettagli", "wait 1000", "tap RIPRISTINA", "wait 500", "tap OK", "wait 1500");
+                // The barcodes and back first, so the detail is the one the history rebuilds.
+                session.Do("tap Vedi dettagli", "wait 1000", "tap barcodeDetail", "wait 1000", "back", "wait 1000",
+                    "tap RIPRISTINA", "wait 500", "tap OK", "wait 1500");
                 Assert.Contains("ARCHIVIA", session.Screen);
                 session.Do("back", "wait 1500");
                 var list = session.Screen;
