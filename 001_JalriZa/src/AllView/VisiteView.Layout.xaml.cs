@@ -48,7 +48,7 @@ namespace JalriZa.AllView
                 BackgroundColor = (Color)Application.Current.Resources["white"]
             };
             ListaRicette.SetBinding(ListView.RefreshCommandProperty, "RefreshCommand");
-            ListaRicette.ItemTemplate = new DataTemplate(new nv { root = this }.LoadDataTemplate);
+            ListaRicette.ItemTemplate = new DataTemplate(new VisitaItemTemplate { root = this }.LoadDataTemplate);
             AutomationProperties.SetIsInAccessibleTree(ListaRicette, true);
             AutomationProperties.SetName(ListaRicette, "Lista ricette");
             layout.Children.Add(ListaRicette);

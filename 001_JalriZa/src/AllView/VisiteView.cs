@@ -6,7 +6,7 @@ namespace JalriZa.AllView
 {
 	public partial class VisiteView : ContentView
 	{
-		private sealed partial class nv
+		private sealed partial class VisitaItemTemplate
 		{
 			internal VisiteView root;
 
