@@ -16,9 +16,9 @@ namespace JalriZa.Masterdetail {
         /// <summary>
         /// Texts shown outside the help dictionary; "username" is replaced by the profile's name.
         /// </summary>
-        public static class testiaPP2
+        public static class TestiApp
         {
-            public static string test1 = "Stai consultando il profilo di username: le informazioni in questa schermata riguardano username.";
+            public static string ProfiloConsultato = "Stai consultando il profilo di username: le informazioni in questa schermata riguardano username.";
         }
 
         /// <summary>

@@ -398,14 +398,14 @@ namespace JalriZa.Masterdetail
                         var cup = (ImpostazioneCup)this.BodyAreaContentView.Content;
                         if (cup.canOpenSideMenu())
                         {
-                            MessageService.Show("Informazioni", HelpManager.testiaPP2.test1.Replace("username", AppState.IsUtentePrincipale ? "L'utente" : nomeTutelato + " " + cognomeTutelato), "OK", (x) =>
+                            MessageService.Show("Informazioni", HelpManager.TestiApp.ProfiloConsultato.Replace("username", AppState.IsUtentePrincipale ? "L'utente" : nomeTutelato + " " + cognomeTutelato), "OK", (x) =>
                             {
                             });
                         }
                     }
                     else
                     {
-                        MessageService.Show("Informazioni", HelpManager.testiaPP2.test1.Replace("username", AppState.IsUtentePrincipale ? "L'utente" : nomeTutelato + " " + cognomeTutelato), "OK", (x) =>
+                        MessageService.Show("Informazioni", HelpManager.TestiApp.ProfiloConsultato.Replace("username", AppState.IsUtentePrincipale ? "L'utente" : nomeTutelato + " " + cognomeTutelato), "OK", (x) =>
                         {
                         });                    
                     }
