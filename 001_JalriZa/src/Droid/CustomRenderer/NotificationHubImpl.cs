@@ -19,11 +19,11 @@ namespace JalriZa.Droid.CustomRenderer
     /// Turns push alerts on or off with the backend for the current patient and every dependant in
     /// AppState.Tutelati, and stores the choice per user.
     /// </summary>
-    class NotificationHubImplXXX 
+    class NotificationHubImpl 
     {
         public string PNSHandle { get; private set; }
 
-        public NotificationHubImplXXX()
+        public NotificationHubImpl()
         {
         }
 
