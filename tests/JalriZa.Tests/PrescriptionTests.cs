@@ -11,7 +11,7 @@ using Xunit;
 
 namespace JalriZa.Tests
 {
-    /// <summary>Jobs 13-22: the home, the side menu, drug prescriptions, renewal requests, rating, the family doctor.</summary>
+    /// <summary>The home, the side menu, drug prescriptions, renewal requests, rating, the family doctor.</summary>
     public class PrescriptionTests
     {
         // Giulia Verdi (test data only): one prescription to spend, one dispensed; her doctor has no e-mail or mobile.

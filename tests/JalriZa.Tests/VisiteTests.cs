@@ -8,7 +8,7 @@ using Xunit;
 namespace JalriZa.Tests
 {
     /// <summary>
-    /// Visit prescriptions and booking with the CUP (jobs 23-30), driven through the device as
+    /// Visit prescriptions and booking with the CUP, driven through the device as
     /// RSSMRA80A01H501U. Prescription 050A00000000101 (oculistica) can be booked at CUP Belluno
     /// (050101), whose free slots are at 09:00 and 09:30 three days on; 050A00000000102 (TC) asks
     /// for a call-back. Each test leaves the server as it found it.
