@@ -32,13 +32,13 @@ namespace JalriZa.Droid.CustomRenderer
 
             // The cast throws if Element is null, so this expects to be called with an element
             // attached.
-            var anotherLabel = (JalriZa.PCL.CustomLabel)Element;
+            var customLabel = (JalriZa.PCL.CustomLabel)Element;
             try
             {
 
-                var useBold = anotherLabel.FontAttributes.HasFlag(FontAttributes.Bold);
-                var useItalic = anotherLabel.FontAttributes.HasFlag(FontAttributes.Italic);
-                var typeface = anotherLabel.Font.ToTypeface();
+                var useBold = customLabel.FontAttributes.HasFlag(FontAttributes.Bold);
+                var useItalic = customLabel.FontAttributes.HasFlag(FontAttributes.Italic);
+                var typeface = customLabel.Font.ToTypeface();
                 if (useBold & useItalic)
                 {
                     Control.SetTypeface(typeface, TypefaceStyle.BoldItalic);
@@ -56,7 +56,7 @@ namespace JalriZa.Droid.CustomRenderer
                     Control.SetTypeface(typeface, TypefaceStyle.Normal);
                 }
 
-                if (anotherLabel.IsUnderline)
+                if (customLabel.IsUnderline)
                 {
                     // Underline is only turned on here; OnElementPropertyChanged handles turning
                     // it off.
@@ -70,7 +70,7 @@ namespace JalriZa.Droid.CustomRenderer
 
             // ForceOneLine caps the label at one line; OnSizeChanged then shrinks the text size
             // until it fits.
-            if (anotherLabel != null && anotherLabel.ForceOneLine)
+            if (customLabel != null && customLabel.ForceOneLine)
             {
                 Control.Gravity = GravityFlags.CenterVertical;
                 Control.SetMaxLines(1);
@@ -78,10 +78,10 @@ namespace JalriZa.Droid.CustomRenderer
 
             try
             {
-                var paddingLeft = Convert.ToInt32(anotherLabel.Padding.Left);
-                var paddingTop = Convert.ToInt32(anotherLabel.Padding.Top);
-                var paddingRight = Convert.ToInt32(anotherLabel.Padding.Right);
-                var paddingBottom = Convert.ToInt32(anotherLabel.Padding.Bottom);
+                var paddingLeft = Convert.ToInt32(customLabel.Padding.Left);
+                var paddingTop = Convert.ToInt32(customLabel.Padding.Top);
+                var paddingRight = Convert.ToInt32(customLabel.Padding.Right);
+                var paddingBottom = Convert.ToInt32(customLabel.Padding.Bottom);
                 Control.SetPadding(paddingLeft, paddingTop, paddingRight, paddingBottom);
             }
             catch
@@ -305,10 +305,10 @@ namespace JalriZa.Droid.CustomRenderer
 
                 if (e.PropertyName == JalriZa.PCL.CustomLabel.IsUnderlineProperty.PropertyName)
                 {
-                    var anotherLabel = (JalriZa.PCL.CustomLabel)Element;
+                    var customLabel = (JalriZa.PCL.CustomLabel)Element;
                     // The underline flag is set or cleared so the paint matches the current
                     // IsUnderline value.
-                    Control.PaintFlags = anotherLabel.IsUnderline
+                    Control.PaintFlags = customLabel.IsUnderline
                            ? Control.PaintFlags | PaintFlags.UnderlineText
                            : Control.PaintFlags & ~PaintFlags.UnderlineText;
                 }

@@ -41,8 +41,8 @@ namespace JalriZa.Droid.CustomRenderer
                 // This flips on every IsSelected notification and does not read the cell's actual
                 // state. The background set below is the same either way.
                 _isSelected = !_isSelected;
-                var evenViewCell = sender as JalriZa.PCL.CustomViewCell;
-                _cell.SetBackgroundColor(evenViewCell.SelectedBackgroundColor.ToAndroid());
+                var viewCell = sender as JalriZa.PCL.CustomViewCell;
+                _cell.SetBackgroundColor(viewCell.SelectedBackgroundColor.ToAndroid());
             }
         }
     }

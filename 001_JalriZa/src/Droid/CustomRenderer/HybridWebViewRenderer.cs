@@ -51,7 +51,7 @@ namespace JalriZa.Droid.CustomRenderer
             base.OnElementChanged(e);
 
             WebView nativeWebView = new WebView(Context);
-            CustomWebViewClient cwwwclient;
+            CustomWebViewClient webViewClient;
 
             if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
             {
@@ -77,10 +77,10 @@ namespace JalriZa.Droid.CustomRenderer
             nativeWebView.LoadUrl(((HybridWebView)Element).Uri);
             // The client receives the callback URL from the element and raises
             // OnAuthenticationSucceeded when it is reached.
-            cwwwclient = new CustomWebViewClient(currentContext, ((HybridWebView)Element).CallBackUrl);
-            cwwwclient.OnAuthenticationSucceeded += new CustomWebViewClient.OnAuthenticationSucceededDelegate(OnAuthenticationSucceeded);
+            webViewClient = new CustomWebViewClient(currentContext, ((HybridWebView)Element).CallBackUrl);
+            webViewClient.OnAuthenticationSucceeded += new CustomWebViewClient.OnAuthenticationSucceededDelegate(OnAuthenticationSucceeded);
 
-            nativeWebView.SetWebViewClient(cwwwclient);
+            nativeWebView.SetWebViewClient(webViewClient);
             SetNativeControl(nativeWebView);
         }
 
