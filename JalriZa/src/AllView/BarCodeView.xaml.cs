@@ -29,7 +29,7 @@ namespace JalriZa.AllView
             // The indexer throws if "CodiceRicetta" is missing from the header dictionary.
             Dictionary<string, string> helpHeaderDictionary = HelpManager.GetHeaderDict();
 
-            double ScreenWidth = ((Page)Application.Current.MainPage).Width;
+            double ScreenWidth = Application.Current.MainPage.Width;
 
             ((App)Application.Current).menuView.infoPopUp = "CodiciRicetta";
             ((App)Application.Current).menuView.MenuHeader.Text = helpHeaderDictionary["CodiceRicetta"];
@@ -66,7 +66,7 @@ namespace JalriZa.AllView
 
             Dictionary<string, string> helpHeaderDictionary = HelpManager.GetHeaderDict();
 
-            double ScreenWidth = ((Page)Application.Current.MainPage).Width;
+            double ScreenWidth = Application.Current.MainPage.Width;
 
             ((App)Application.Current).menuView.infoPopUp = "CodiciRicetta SPEC";
             ((App)Application.Current).menuView.MenuHeader.Text = helpHeaderDictionary["CodiceRicetta"];

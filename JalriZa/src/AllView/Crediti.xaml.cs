@@ -22,7 +22,7 @@ namespace JalriZa.AllView
             // there or the indexer throws.
             app.menuView.infoPopUp = "Crediti";
 
-            ((Label)app.menuView.MenuHeader).Text = headerDict["Crediti"];
+            app.menuView.MenuHeader.Text = headerDict["Crediti"];
 
             State.AppState.MenuManager.Level = Models.MenuLevel.Primo;
         }

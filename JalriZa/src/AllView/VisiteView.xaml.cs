@@ -38,7 +38,7 @@ namespace JalriZa.AllView
             this.InitializeComponent();
             Dictionary<string, string> headerDict = HelpManager.GetHeaderDict();
             ((App)Xamarin.Forms.Application.Current).menuView.infoPopUp = "VisiteEsami SPEC";
-            ((Label)((App)Xamarin.Forms.Application.Current).menuView.MenuHeader).Text = headerDict["VisiteEdEsami"];
+            ((App)Xamarin.Forms.Application.Current).menuView.MenuHeader.Text = headerDict["VisiteEdEsami"];
             ((App)Xamarin.Forms.Application.Current).menuView.isTopLevel(false);
             AppState.MenuManager.Level = MenuLevel.Ricette;
             this.lstVisite = new ObservableCollection<VisitaViewModel>();

@@ -30,7 +30,7 @@ namespace JalriZa.AllView.Visite
 			lastOpened = last;
 		    var dict = HelpManager.GetHeaderDict();
 		    ((App) Application.Current).menuView.infoPopUp = "Archivio SPEC";
-		    ((Label) ((App) Application.Current).menuView.MenuHeader).Text = dict["ArchivioVisiteEdEsami"];
+		    ((App) Application.Current).menuView.MenuHeader.Text = dict["ArchivioVisiteEdEsami"];
 		    ((App) Application.Current).menuView.isTopLevel(true);
 			AppState.MenuManager.Level = MenuLevel.Ricette;
 			Initialization = InitializeAsync ();

@@ -26,7 +26,7 @@ namespace JalriZa.AllView.Visite {
             Dictionary<string, string> headerDict = Masterdetail.HelpManager.GetHeaderDict();
             ((App)global::Xamarin.Forms.Application.Current).menuView.isTopLevel(false);
             ((App)global::Xamarin.Forms.Application.Current).menuView.infoPopUp = "RichiestaPrenotazione£RiepilogoPrenotazioneSincrona";
-            ((Label)((App)global::Xamarin.Forms.Application.Current).menuView.MenuHeader).Text = headerDict["RichiestaPrenotazione"];
+            ((App)global::Xamarin.Forms.Application.Current).menuView.MenuHeader.Text = headerDict["RichiestaPrenotazione"];
             // The menu level is set here so the back button leaves this secondary screen instead
             // of acting as top level.
             State.AppState.MenuManager.Level = Models.MenuLevel.Secondo;
@@ -43,21 +43,21 @@ namespace JalriZa.AllView.Visite {
             for (int i = 1; i < visita.prescrizione.Visite.Count; i++) {
                 descrVisita += "\n" + visita.prescrizione.Visite[i].Descrizione.ToLower();
             }
-            ((Label)DescrVisita).Text = descrVisita;
-            ((Label)DataVisita).Text = disponibilita.DataDisponibilita;
-            ((Label)OraVisita).Text = disponibilita.OraDisponibilita;
-            ((Label)LuogoVisita).Text = disponibilita.Luogo;
+            DescrVisita.Text = descrVisita;
+            DataVisita.Text = disponibilita.DataDisponibilita;
+            OraVisita.Text = disponibilita.OraDisponibilita;
+            LuogoVisita.Text = disponibilita.Luogo;
             // The cancellation deadline has already passed, so the user is warned that only the
             // CUP can cancel this booking.
             if (disponibilita.DataFineCancellazionePrenotazione < DateTime.Now) {
-                ((VisualElement)warningCancellazioneLbl).IsVisible = true;
-                ((VisualElement)warningCancellazioneTitle).IsVisible = true;
+                warningCancellazioneLbl.IsVisible = true;
+                warningCancellazioneTitle.IsVisible = true;
             }
-            ((Label)lblPrenotazionePrestazione).Text = "stai per prenotare \n la seguente prestazione";
-            ((Label)lblData).Text = "data";
-            ((Label)lblOra).Text = "ora";
-            ((Button)btnCambia).Text = "Cambia";
-            ((Button)btnConferma).Text = "Conferma";
+            lblPrenotazionePrestazione.Text = "stai per prenotare \n la seguente prestazione";
+            lblData.Text = "data";
+            lblOra.Text = "ora";
+            btnCambia.Text = "Cambia";
+            btnConferma.Text = "Conferma";
         }
 
         public async void Cambia_Clicked(object sender, EventArgs e) {
@@ -65,7 +65,7 @@ namespace JalriZa.AllView.Visite {
             // runs.
             backFromModifica = true;
             await Masterdetail.HelpManager.playEffect(false);
-            ((Page)(MasterPage)((App)global::Xamarin.Forms.Application.Current).MainPage).SendBackButtonPressed();
+            ((MasterPage)((App)global::Xamarin.Forms.Application.Current).MainPage).SendBackButtonPressed();
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace JalriZa.AllView.Visite {
                             "e?", TextAlignment.Start);
                 bool answer = await ((App)global::Xamarin.Forms.Application.Current).menuView.PopUpConfirm(msg, null, "Attenzione!", "Conferma", "Annulla");
                 if (answer) {
-                    ((VisualElement)((App)global::Xamarin.Forms.Application.Current).menuView.BlueLoadingOverlay).IsVisible = true;
+                    ((App)global::Xamarin.Forms.Application.Current).menuView.BlueLoadingOverlay.IsVisible = true;
                     // The selected CUP is written onto the prescription before the booking call.
                     // It stays set even if the call throws or returns an error.
                     visita.prescrizione.CUPSelezionato = currentCUP.Codice;
@@ -93,7 +93,7 @@ namespace JalriZa.AllView.Visite {
                 ContentView msg = Masterdetail.HelpManager.GetContentViewFromKey("Ops, si è verificato un errore!\nTi invitiamo a riprovare più tardi.", TextAlignment.Start);
                 ((App)global::Xamarin.Forms.Application.Current).menuView.PopUpSingle(msg, null, null, "Attenzione", "Ok", false, true, false, null, false, false, true);
             }
-            ((VisualElement)((App)global::Xamarin.Forms.Application.Current).menuView.BlueLoadingOverlay).IsVisible = false;
+            ((App)global::Xamarin.Forms.Application.Current).menuView.BlueLoadingOverlay.IsVisible = false;
         }
 
         private async System.Threading.Tasks.Task ManageResponseMsg(string responseMsg, bool isFirstCall) {

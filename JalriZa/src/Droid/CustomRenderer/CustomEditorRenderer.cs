@@ -55,7 +55,7 @@ namespace JalriZa.Droid.CustomRenderer
                     catch(Exception)
                     {
                     }
-                    Control.SetBackgroundColor(((VisualElement)element).BackgroundColor.ToAndroid());
+                    Control.SetBackgroundColor(element.BackgroundColor.ToAndroid());
 
                     // A failure inside updateFont lands in the outer catch, so the padding and
                     // hint below are then not applied.

@@ -169,7 +169,7 @@ namespace JalriZa.Droid.CustomRenderer
 
             try
             {
-                if (((Label)label).FormattedText != null)
+                if (label.FormattedText != null)
                 {
                     // Xamarin.Forms' FontSpan type is internal, so it is found by reflection; a
                     // renamed type or property ends in the empty catch.
