@@ -71,12 +71,9 @@ namespace JalriZa.AllView {
             };
             entryEmail.Unfocused += delegate {
                 try {
-                    // doctor is created empty when Refresh has found no stored contacts, so a
-                    // first value can be checked and saved. The check runs only when
-                    // the text differs from the stored value.
-                    if (doctor == null) {
-                        doctor = new Persona();
-                    }
+                    // doctor is null until Refresh has run; Refresh creates it empty when no
+                    // contacts are stored, so a first value can be checked and saved. The check
+                    // runs only when the text differs from the stored value.
                     if (doctor != null && entryEmail.Text != doctor.Email) {
                         this.CheckEmail();
                     }
@@ -103,9 +100,6 @@ namespace JalriZa.AllView {
             };
             entryCell.Unfocused += delegate {
                 try {
-                    if (doctor == null) {
-                        doctor = new Persona();
-                    }
                     if (doctor != null && entryCell.Text != doctor.Cellulare) {
                         this.CheckCell();
                     }
@@ -219,7 +213,7 @@ namespace JalriZa.AllView {
 
         }
         public async Task Refresh() {
-            // With no stored contacts, the entries keep their empty text.
+            // With no stored contacts, the entries keep their empty text and the record starts empty.
             if (Store.ContainsKey("medicoContatti", AppState.LoginCF + medicoCRM)) {
                 doctor = JsonConvert.DeserializeObject<Persona>(Store.GetEncrypted("medicoContatti", AppState.LoginCF + medicoCRM));
                 if (string.IsNullOrEmpty(doctor.Nome)) {
@@ -234,6 +228,9 @@ namespace JalriZa.AllView {
                 if (!string.IsNullOrEmpty(doctor.Email)) {
                     entryEmail.Text = doctor.Email;
                 }
+            }
+            else {
+                doctor = new Persona();
             }
         }
         public void SetStudio(JToken studio, int idx) {
