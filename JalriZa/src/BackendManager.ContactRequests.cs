@@ -256,14 +256,14 @@ namespace JalriZa
                     {{
                         ""system"": ""urn:oid:2.16.840.1.113883.2.9.2.50.6.11"",
                         ""code"": ""{v.CodiceCVP}"",
-                        ""display"": ""{v.Display}"",
+                        ""display"": ""{EscapeJsonText(v.Display)}"",
                         ""version"": ""{v.Versione}""
                     }}";
                 if (reasonnote != "")
                 {
                     reasonnote += ",";
                 }
-                reasonnote += "{\"text\":\"" + v.CodiceCVP + " " + v.Descrizione + " Nota del medico: " + v.NotaDelMedico + "\"}";
+                reasonnote += "{\"text\":\"" + EscapeJsonText(v.CodiceCVP + " " + v.Descrizione + " Nota del medico: " + v.NotaDelMedico) + "\"}";
             }
             // The reason comes only from the first visit, so Visite must hold at least one item or
             // the indexer throws.
@@ -271,13 +271,13 @@ namespace JalriZa
                     {{
 								""system"": ""urn:oid:2.16.840.1.113883.6.103"",
 								""code"": ""{ricetta.Visite[0].ReasonCode}"",
-								""display"": ""{ricetta.Visite[0].ReasonDisplay}""
+								""display"": ""{EscapeJsonText(ricetta.Visite[0].ReasonDisplay)}""
 					}}";
             template = template.Replace("##CODE", codici);
             template = template.Replace("##REASON", reasoncode);
             template = template.Replace("##NOTE", reasonnote);
             // ##NOTA is replaced after ##NOTE, and the two tokens do not overlap.
-            template = template.Replace("##NOTA", nota);
+            template = template.Replace("##NOTA", EscapeJsonText(nota));
             return template;
         }
 

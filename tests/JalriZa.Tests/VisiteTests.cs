@@ -156,10 +156,10 @@ namespace JalriZa.Tests
             {
                 session.Do("tap Contatta il CUP", "wait 1500");
                 Assert.Contains("puoi inviare una richiesta al CUP per essere ricontattato", session.Screen);
-                session.Do("type Note Chiamare di mattina", "tap cellulare", "tap Continua", "wait 500");
+                session.Do("type Note Chiamare di mattina, citofono \"Rossi\"", "tap cellulare", "tap Continua", "wait 500");
                 var summary = session.Screen;
                 Assert.Contains("cellulare: 3330000001", summary);
-                Assert.Contains("Chiamare di mattina", summary);
+                Assert.Contains("Chiamare di mattina, citofono \"Rossi\"", summary);
 
                 session.Do("tap Conferma", "wait 1500");
                 var waitlist = Appointments("050A00000000102");
